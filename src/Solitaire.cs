@@ -2610,7 +2610,7 @@ public class Solitaire
         get { return 3; }
     }
 
-    private void BeginPlay()
+    internal void BeginPlay()
     {
         if ( State.IsDebugMode )
         {
