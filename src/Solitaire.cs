@@ -1672,8 +1672,8 @@ public class Solitaire
             {
                 int ratio = own[3] / own[7];
                 if (
-                    ( first[3] / first[7] ) > ratio &&
-                    ( second[3] / second[7] ) > ratio ||
+                    ( first[3] / Math.Max( first[7], 1 ) ) > ratio &&
+                    ( second[3] / Math.Max( second[7], 1 ) ) > ratio ||
                     own[7] <= 2
                 ) {
                     if ( board.IsSet( h, 1 ) ) return 2;
