@@ -546,7 +546,7 @@ public abstract class CardGameBase
     /// <summary>
     /// the message to the player
     /// </summary>
-    protected string w
+    protected internal string w
     {
         get { return k.Text; }
         set { k.Text = value; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Drawing;
 
 using B;
 using CardGame;
@@ -24,8 +25,21 @@ public class MatchTests
             }
             Assert.False( table.Game.NewDeal() );
             Assert.False( table.Board.IsIncomplete );
-            table.Window.RenderScores().Dispose();
-            Assert.True( table.State.IsAnimating );
+            // The result under the sheet: won with a positive total for seat 0, else lost.
+            Rectangle result = new Rectangle( 10, 338, 446, 14 );
+            for ( int flip = 0; flip < 2; flip++ )
+            {
+                int total = 0;
+                foreach ( int score in table.Game.l[0] )
+                    total += score;
+                using ( Bitmap sheet = table.Window.RenderScores() )
+                {
+                    Assert.True( table.State.IsAnimating );
+                    Assert.Equal( total > 0, ScoreTests.Has( sheet, result, ScoreTests.Khaki ) );
+                    Assert.Equal( total <= 0, ScoreTests.Has( sheet, result, ScoreTests.Salmon ) );
+                }
+                table.Game.l[0][0] = (int) table.Game.l[0][0] - total + ( total > 0 ? 0 : 1 );
+            }
         }
     }
 }

@@ -50,11 +50,12 @@ sealed class Table
     }
 
     /// <summary>
-    /// deals the next deal out, up to the choice of its contract
+    /// deals the next deal out and starts the choice of its contract
     /// </summary>
     internal void Deal()
     {
         StepUntil( delegate { return Game.m.Count == 0; } );
+        Game.Step();
     }
 
     /// <summary>
@@ -69,7 +70,7 @@ sealed class Table
                     ( (Button) button ).PerformClick();
                     return;
                 }
-        Assert.True( false, "no open contract " + text );
+        Assert.Fail( "no open contract " + text );
     }
 
     /// <summary>
@@ -136,6 +137,58 @@ sealed class Table
         }
         Game.DealOver -= counter;
         Assert.Equal( 1, over );
+    }
+
+    /// <summary>
+    /// deals, takes the contract with that text for the human and lays aside the first two cards
+    /// allowed, so that the human leads the first trick
+    /// </summary>
+    internal void StartTricks( string contract )
+    {
+        Deal();
+        ChooseContract( contract );
+        if ( Banner != null )
+            ( (Button) Banner.Controls[1] ).PerformClick();
+        StepUntil( delegate { return Game.i[0].Count == 12; } );
+        while ( Game.f.Count < 2 )
+            Assert.True( HumanActs() );
+        Game.Step();
+        Assert.Equal( 0, Game.g );
+    }
+
+    /// <summary>
+    /// moves the cards, each given as suit * 10 + rank, into the pile, swapping each with a card
+    /// of the pile that is not asked for
+    /// </summary>
+    internal void Give( Pile hand, params int[] codes )
+    {
+        ArrayList kept = new ArrayList();
+        foreach ( int code in codes )
+        {
+            Card wanted = null;
+            Pile holder = null;
+            foreach ( Pile pile in new Pile[] { Game.i[0], Game.i[1], Game.i[2], Game.f, Game.m } )
+            {
+                if ( pile.X( code / 10, code % 10 ) != null )
+                {
+                    holder = pile;
+                    wanted = pile.X( code / 10, code % 10 );
+                }
+            }
+            if ( holder != hand )
+            {
+                Card given = null;
+                foreach ( Card card in hand )
+                    if ( given == null && !kept.Contains( card ) && Array.IndexOf( codes, card.P * 10 + card.O ) < 0 )
+                        given = card;
+                holder[holder.IndexOf( wanted )] = given;
+                hand.Remove( given );
+                Pile single = new Pile();
+                single.Add( wanted );
+                hand.A( ref single, 0, hand == Game.i[0] );
+            }
+            kept.Add( wanted );
+        }
     }
 
     public void Dispose()
