@@ -156,7 +156,6 @@ public abstract class CardGameBase
         if ( !UsesCompactLayout )
             return false;
         h = ( h + 1 ) % n.Length;
-        q = g = h;
         m.Clear();
         for ( int suit = 1; suit < 5; suit++ )
             for ( int rank = 1; rank <= o.b; rank++ )
@@ -245,6 +244,7 @@ public abstract class CardGameBase
                 {
                     HandleTap();
                 }
+                g++;
                 NextSeat();
             }
             break;
@@ -332,9 +332,12 @@ public abstract class CardGameBase
         return true;
     }
 
+    /// <summary>
+    /// wraps g, moved on by a card played, and moves the status to that seat
+    /// </summary>
     private void NextSeat()
     {
-        if ( ++g == MaxRedeals ) g = 0;
+        if ( g == MaxRedeals ) g = 0;
         HandleActivation( this, EventArgs.Empty );
     }
 
@@ -376,8 +379,7 @@ public abstract class CardGameBase
                 return;
             C( card, ref i[0] );
             CompleteSelection();
-            if ( g == MaxRedeals ) g = 0;
-            HandleActivation( this, EventArgs.Empty );
+            NextSeat();
         }
     }
 
