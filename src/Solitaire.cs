@@ -309,6 +309,7 @@ public class Solitaire
                 }
             }
             icon.Dispose();
+            brush.Dispose();
             base.E( State.CardCounts, origins, offsets, graphics );
 
             // 4 is the "no player" value set by ResetCounts; ScoreTrick stores a seat index here.
@@ -783,10 +784,11 @@ public class Solitaire
     {
         base.PaintBackground( (Graphics) null );
 
-        graphics.FillRectangle(
-            new SolidBrush( Card.B( Card.A.Table ) ),
-            Dimensions.n
-        );
+        using ( SolidBrush table = new SolidBrush( Card.B( Card.A.Table ) ) )
+            graphics.FillRectangle(
+                table,
+                Dimensions.n
+            );
 
         int x = 35;
         int y = Dimensions.n.Y + 2;
@@ -812,6 +814,7 @@ public class Solitaire
             }
             y += cell.Height + 3;
             graphics.DrawLine( pen, 8, y, 480, y );
+            pen.Dispose();
             cell.Height = Metrics.i.Height;
             // Rows 1 to 7, then a gap of one row plus 3 pixels, then rows 8 to Capacity.
             DrawScoreRows( 0, 7, ref y, columnWidth, painter, ref cell );
@@ -1356,6 +1359,7 @@ public class Solitaire
                     State.StatusLocation.X, State.StatusLocation.Y
                 );
             }
+            brush.Dispose();
 
             }
         }

@@ -43,6 +43,19 @@ public class PlayTests
             game.Step();
             Assert.Single( game.d );
         }
+        // West weighs its three top hearts against the hearts of a seat that holds none.
+        using ( Table table = new Table() )
+        {
+            Solitaire game = table.Game;
+            table.PlayDeal();
+            Assert.True( game.NewDeal() );
+            table.StepUntil( delegate { return game.m.Count == 0; } );
+            table.Give( game.i[0], 14, 15, 16, 17, 18, 24, 25, 26, 27, 28 );
+            table.Give( game.f, 46, 47 );
+            table.Give( game.i[1], 11, 12, 13, 21, 22, 23, 31, 32, 33, 48 );
+            game.Step();
+            Assert.False( table.Board.IsSet( 1, 5 ) );
+        }
     }
 
     [Fact]
