@@ -392,12 +392,7 @@ public abstract class CardGameBase
             return true;
         if ( C( d[0].P ) )
             return false;
-        if ( v.A != 0 && card.P != v.A && i[0].Q( v.A ) != 0 )
-        {
-            w = W( 9 ) + W( 18 + v.A );
-            return false;
-        }
-        return true;
+        return v.A == 0 || card.P == v.A || !C( v.A );
     }
 
     /// <summary>
@@ -698,8 +693,6 @@ public abstract class CardGameBase
     /// </summary>
     public virtual void PaintBackground( Graphics graphics )
     {
-        if ( graphics != null )
-            graphics.Clear( BackColor );
     }
 
     public abstract void PaintBoard( Graphics graphics );

@@ -90,9 +90,9 @@ public class DealEngine
     /// <summary>
     /// cards that viewer may think seat holds: those viewer cannot see, less the suits seat is void in
     /// </summary>
-    private ArrayList Possible( int viewer, int seat )
+    private Pile Possible( int viewer, int seat )
     {
-        ArrayList cards = new ArrayList();
+        Pile cards = new Pile();
         if ( viewer == seat )
         {
             cards.AddRange( hands[seat] );
@@ -137,12 +137,7 @@ public class DealEngine
     /// </summary>
     public Hashtable A( int viewer, int seat )
     {
-        Hashtable ranks = Empty();
-        foreach ( Card card in Possible( viewer, seat ) )
-            ( (ArrayList) ranks[card.P] ).Add( card.O );
-        foreach ( ArrayList list in ranks.Values )
-            list.Sort();
-        return ranks;
+        return A( Possible( viewer, seat ) );
     }
 
     /// <summary>
