@@ -25,12 +25,12 @@ public class Card
     /// <summary>
     /// face up
     /// </summary>
-    public bool N;
+    public bool FaceUp;
 
     /// <summary>
     /// draws a card over a stack
     /// </summary>
-    public static readonly Overlay c = new Overlay();
+    public static readonly Overlay StackOverlay = new Overlay();
 
     private static readonly string[] rankNames = { "", "7", "8", "9", "10", "J", "Q", "K", "A" };
 
@@ -51,7 +51,7 @@ public class Card
     /// <summary>
     /// a new bitmap of the card's face; the caller disposes it
     /// </summary>
-    public Bitmap q
+    public Bitmap Face
     {
         get
         {
@@ -74,19 +74,19 @@ public class Card
     /// <summary>
     /// the colours of the table and the score sheet
     /// </summary>
-    public static Color B( A part )
+    public static Color ColorOf( Part part )
     {
         switch ( part )
         {
-        case A.Text:
+        case Part.Text:
             return Color.White;
-        case A.Border:
+        case Part.Border:
             return Color.Gainsboro;
-        case A.Counter:
+        case Part.Counter:
             return Color.Yellow;
-        case A.Highlight:
+        case Part.Highlight:
             return Color.Khaki;
-        case A.Table:
+        case Part.Table:
             return Color.FromArgb( 0, 90, 0 );
         default:
             return Color.LightSalmon;
@@ -146,7 +146,7 @@ public class Card
     /// <summary>
     /// parts of the table that have a colour of their own
     /// </summary>
-    public enum A
+    public enum Part
     {
         Text,
         Border,
@@ -161,13 +161,13 @@ public class Card
     /// </summary>
     public sealed class Overlay
     {
-        public readonly ImageAttributes d = new ImageAttributes();
+        public readonly ImageAttributes Attributes = new ImageAttributes();
 
         internal Overlay()
         {
             ColorMatrix matrix = new ColorMatrix();
             matrix.Matrix33 = 0.85f;
-            d.SetColorMatrix( matrix );
+            Attributes.SetColorMatrix( matrix );
         }
     }
 

@@ -167,7 +167,7 @@ public abstract class CardGameBase
             m[index] = m[other];
             m[other] = card;
         }
-        m.Z = 9 + B( m.Count - 9 );
+        m.Countdown = 9 + B( m.Count - 9 );
         d.Clear();
         e.Clear();
         f.Clear();
@@ -216,7 +216,7 @@ public abstract class CardGameBase
             break;
         case Stage.Exchange:
             while ( f.Count != 0 )
-                i[q].A( ref f, 0, T_ );
+                i[q].MoveIn( ref f, 0, T_ );
             stage = Stage.Recycle;
             ComputeValidMoves();
             Invalidate();
@@ -312,7 +312,7 @@ public abstract class CardGameBase
     {
         foreach ( Card card in d )
         {
-            card.N = false;
+            card.FaceUp = false;
             e.Add( card );
         }
         d.Clear();
@@ -350,7 +350,7 @@ public abstract class CardGameBase
         Pile hand = i[0];
         for ( int index = hand.Count - 1; index >= 0; index-- )
         {
-            if ( new Rectangle( hand.B( index ), new Size( Dimensions.a, Dimensions.b ) ).Contains( args.Location ) )
+            if ( new Rectangle( hand.Location( index ), new Size( Dimensions.a, Dimensions.b ) ).Contains( args.Location ) )
             {
                 Pick( hand[index] );
                 return;
@@ -424,7 +424,7 @@ public abstract class CardGameBase
     protected void C( Card card, ref Pile hand )
     {
         hand.Remove( card );
-        card.N = true;
+        card.FaceUp = true;
         d.Add( card );
         Invalidate();
     }
@@ -435,7 +435,7 @@ public abstract class CardGameBase
     protected void L( ref Pile pile )
     {
         foreach ( Card card in pile )
-            card.N = true;
+            card.FaceUp = true;
     }
 
     /// <summary>
@@ -451,7 +451,7 @@ public abstract class CardGameBase
     /// </summary>
     protected void K_( Card card, MoveRequest request )
     {
-        f.A( ref i[q], i[q].IndexOf( card ), request.FaceUp );
+        f.MoveIn( ref i[q], i[q].IndexOf( card ), request.FaceUp );
         Invalidate();
     }
 
@@ -564,17 +564,17 @@ public abstract class CardGameBase
         banner.Size = size;
         banner.BackColor = border;
         int width = size.Width / 2 - 6;
-        Control trump = HandRenderer.A( "", true, width );
+        Control trump = HandRenderer.CreateButton( "", true, width );
         trump.Size = new Size( width, size.Height - 8 );
         trump.Location = new Point( 4, 4 );
         trump.BackColor = fill;
-        ( (Button) trump ).Image = GameWindow.DisplayManager.D( F_( h, true ), fill );
+        ( (Button) trump ).Image = GameWindow.DisplayManager.SuitSign( F_( h, true ), fill );
         trump.Click += delegate { CloseBanner(); RefreshAll(); };
-        Control lowest = HandRenderer.A( W( 12 ), true, width );
+        Control lowest = HandRenderer.CreateButton( W( 12 ), true, width );
         lowest.Size = trump.Size;
         lowest.Location = new Point( size.Width - width - 4, 4 );
         lowest.BackColor = fill;
-        lowest.ForeColor = Card.B( Card.A.Text );
+        lowest.ForeColor = Card.ColorOf( Card.Part.Text );
         lowest.Click += delegate { CloseBanner(); };
         lowest.Click += HandleActivation;
         banner.Controls.Add( trump );
@@ -623,10 +623,10 @@ public abstract class CardGameBase
     {
         for ( int index = 0; index < pile.Count; index++ )
         {
-            Point location = pile.B( index );
-            if ( pile[index].N )
+            Point location = pile.Location( index );
+            if ( pile[index].FaceUp )
             {
-                using ( Bitmap face = pile[index].q )
+                using ( Bitmap face = pile[index].Face )
                     graphics.DrawImage( face, location );
             }
             else
@@ -776,7 +776,7 @@ public abstract class CardGameBase
                 {
                     if ( sign != null )
                         sign.Dispose();
-                    sign = GameWindow.DisplayManager.D( A, Color.White );
+                    sign = GameWindow.DisplayManager.SuitSign( A, Color.White );
                     signSuit = A;
                 }
                 return sign;

@@ -21,7 +21,7 @@ public sealed class Dimensions
     /// <summary>
     /// the score sheet
     /// </summary>
-    public static Rectangle n;
+    public static Rectangle ScoreSheet;
 }
 
 /// <summary>
@@ -37,7 +37,7 @@ public sealed class Metrics
 /// </summary>
 public sealed class ResourceCache
 {
-    public static readonly Font g = new Font( FontFamily.GenericSansSerif, 9f, FontStyle.Bold );
+    public static readonly Font NameFont = new Font( FontFamily.GenericSansSerif, 9f, FontStyle.Bold );
 }
 
 /// <summary>
@@ -56,7 +56,7 @@ public class CardPainter
         format.LineAlignment = StringAlignment.Center;
     }
 
-    public void A( string text, Color color, Font font, Rectangle box )
+    public void DrawText( string text, Color color, Font font, Rectangle box )
     {
         using ( SolidBrush brush = new SolidBrush( color ) )
             graphics.DrawString( text, font, brush, box, format );

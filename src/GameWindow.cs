@@ -99,7 +99,7 @@ public class GameWindow
         /// <summary>
         /// repaints the game
         /// </summary>
-        public static void B()
+        public static void Repaint()
         {
             if ( shown != null )
                 shown.Invalidate();
@@ -108,7 +108,7 @@ public class GameWindow
         /// <summary>
         /// a new small bitmap of the suit's sign on back
         /// </summary>
-        public static Bitmap D( int suit, Color back )
+        public static Bitmap SuitSign( int suit, Color back )
         {
             Bitmap sign = new Bitmap( 14, 14 );
             using ( Graphics graphics = Graphics.FromImage( sign ) )
@@ -132,7 +132,7 @@ public sealed class HandRenderer
     /// <summary>
     /// a button for the contract panels
     /// </summary>
-    public static Control A( string text, bool enabled, int width )
+    public static Control CreateButton( string text, bool enabled, int width )
     {
         Button button = new Button();
         button.Text = text;
@@ -144,12 +144,12 @@ public sealed class HandRenderer
     /// <summary>
     /// writes the match result: 0 won, 1 lost
     /// </summary>
-    public static void R( CardPainter painter, int result, Rectangle box )
+    public static void DrawResult( CardPainter painter, int result, Rectangle box )
     {
-        painter.A(
+        painter.DrawText(
             CardGameBase.W( 23 + result ),
-            Card.B( result == 0 ? Card.A.Highlight : Card.A.Negative ),
-            ResourceCache.g,
+            Card.ColorOf( result == 0 ? Card.Part.Highlight : Card.Part.Negative ),
+            ResourceCache.NameFont,
             box
         );
     }

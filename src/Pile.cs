@@ -15,12 +15,12 @@ public class Pile
     /// <summary>
     /// number of cards the pile holds when full
     /// </summary>
-    public int Y;
+    public int FullCount;
 
     /// <summary>
     /// countdown drawn at the shuffle and lowered with each card taken
     /// </summary>
-    public int Z;
+    public int Countdown;
 
     private Point origin;
     private int cardsPerStep = 1;
@@ -93,7 +93,7 @@ public class Pile
     public bool O( int suit, bool faceUp )
     {
         foreach ( Card card in this )
-            if ( card.P == suit && ( card.N || !faceUp ) ) return true;
+            if ( card.P == suit && ( card.FaceUp || !faceUp ) ) return true;
         return false;
     }
 
@@ -117,12 +117,12 @@ public class Pile
     /// <summary>
     /// moves a card of another pile in, at its sorted place
     /// </summary>
-    public void A( ref Pile from, int index, bool faceUp )
+    public void MoveIn( ref Pile from, int index, bool faceUp )
     {
         Card card = from[index];
         from.RemoveAt( index );
-        from.Z--;
-        card.N = faceUp;
+        from.Countdown--;
+        card.FaceUp = faceUp;
         int place = 0;
         while ( place < Count && ( this[place].P < card.P || this[place].P == card.P && this[place].O > card.O ) )
             place++;
@@ -143,7 +143,7 @@ public class Pile
     /// <summary>
     /// location of the card at index; a row that would run off the table is closed up
     /// </summary>
-    public Point B( int index )
+    public Point Location( int index )
     {
         float dx = stepX;
         int steps = ( Count - 1 ) / cardsPerStep;
@@ -164,23 +164,23 @@ public class PileDefinition
     /// <summary>
     /// name
     /// </summary>
-    public string D;
+    public string Name;
 
     /// <summary>
     /// short name for the score sheet and messages
     /// </summary>
-    public string E;
+    public string ShortName;
 
     /// <summary>
     /// playing strength, 0 to 100
     /// </summary>
-    public int A;
+    public int Strength;
 
     public PileDefinition( string name, string shortName, int strength )
     {
-        D = name;
-        E = shortName;
-        A = strength;
+        Name = name;
+        ShortName = shortName;
+        Strength = strength;
     }
 }
 

@@ -44,7 +44,7 @@ namespace CardGame {
                 byte options;
                 string text = ReadText(out options, num);
                 bool isSet = IsSet(0, num);
-                Control control = H.HandRenderer.A(text, isSet, 120);
+                Control control = H.HandRenderer.CreateButton(text, isSet, 120);
                 // The button text is the key back to the value, so every candidate text must
                 // differ. Hashtable.Add throws on a duplicate key.
                 valueByText.Add(text, num);

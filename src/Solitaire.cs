@@ -75,9 +75,9 @@ public class Solitaire
             left = 25;
             // Incremented before drawing, so the row labels are 1-based.
             first++;
-            painter.A(
+            painter.DrawText(
                 first.ToString(),
-                Card.B( Card.A.Text ),
+                Card.ColorOf( Card.Part.Text ),
                 Metrics.i,
                 new Rectangle( 6, top, left, cell.Height )
             );
@@ -91,7 +91,7 @@ public class Solitaire
                     // The sign is dropped for display, and a zero score leaves its cell blank.
                     score = Math.Abs( base.K_( player, first - 1 ) );
                     if ( score != 0 )
-                        painter.A( score.ToString(), Card.B( Card.A.Border ), Metrics.i, cell );
+                        painter.DrawText( score.ToString(), Card.ColorOf( Card.Part.Border ), Metrics.i, cell );
                     left += columnWidth;
                 }
             }
@@ -108,7 +108,7 @@ public class Solitaire
             // DrawTotals leaves total at player 0's sum, because it fills the columns from the
             // last player down to 0. A positive sum becomes 0; zero or a negative sum becomes 1.
             total = total > 0 ? 0 : 1;
-            HandRenderer.R( painter, total, cell );
+            HandRenderer.DrawResult( painter, total, cell );
         }
     }
 
@@ -239,19 +239,19 @@ public class Solitaire
     /// </summary>
     public override void PaintBoard( Graphics graphics )
     {
-        // The free height below Dimensions.n, less ten Dimensions.b and one text line, is shared
+        // The free height below Dimensions.ScoreSheet, less ten Dimensions.b and one text line, is shared
         // over nine steps, and Dimensions.b is added back to each step.
-        int step = ( this.Height - Dimensions.n.Bottom - 20 - 10 * Dimensions.b - ResourceCache.g.Height ) / 9
+        int step = ( this.Height - Dimensions.ScoreSheet.Bottom - 20 - 10 * Dimensions.b - ResourceCache.NameFont.Height ) / 9
                    + Dimensions.b;
         int left = 40;
         int spacing = (int) CardGameBase.A( left, this.n.Length );
         try
         {
-            Rectangle nameBox = new Rectangle( 0, 0, Dimensions.a, ResourceCache.g.Height );
+            Rectangle nameBox = new Rectangle( 0, 0, Dimensions.a, ResourceCache.NameFont.Height );
             Point[] origins = new Point[this.n.Length];
             Point[] offsets = new Point[this.n.Length];
-            SolidBrush brush = new SolidBrush( Card.B( Card.A.Counter ) );
-            Bitmap icon = GameWindow.DisplayManager.D( 4, this.BackColor );
+            SolidBrush brush = new SolidBrush( Card.ColorOf( Card.Part.Counter ) );
+            Bitmap icon = GameWindow.DisplayManager.SuitSign( 4, this.BackColor );
 
             using ( CardPainter painter = new CardPainter( graphics ) )
             {
@@ -263,7 +263,7 @@ public class Solitaire
                     );
                     // Only players with at least one counted pile get a name label.
                     if ( State.CardCounts[player] != 0 )
-                        painter.A( this.n[player].D, Card.B( Card.A.Highlight ), ResourceCache.g, nameBox );
+                        painter.DrawText( this.n[player].Name, Card.ColorOf( Card.Part.Highlight ), ResourceCache.NameFont, nameBox );
 
                     origins[player] = new Point(
                         left + player * spacing,
@@ -315,7 +315,7 @@ public class Solitaire
             // 4 is the "no player" value set by ResetCounts; ScoreTrick stores a seat index here.
             if ( State.AceColumn != 4 )
             {
-                using ( Bitmap image = new Card( 4, this.o.c ).q )
+                using ( Bitmap image = new Card( 4, this.o.c ).Face )
                 {
                     Rectangle target = new Rectangle(
                         origins[State.AceColumn],
@@ -326,7 +326,7 @@ public class Solitaire
                     target.Offset( 0, -step * ( State.CardCounts[State.AceColumn] - 1 ) );
                     graphics.DrawImage(
                         image, target, 0, 0, Dimensions.a, Dimensions.b,
-                        GraphicsUnit.Pixel, Card.c.d
+                        GraphicsUnit.Pixel, Card.StackOverlay.Attributes
                     );
                 }
             }
@@ -690,7 +690,7 @@ public class Solitaire
                 // q == 0 ? 2 : q - 1 is the seat before q among three.
                 ScoreTrick( ref f, q == 0 ? 2 : q - 1 );
                 t = GameWindow.GamePhase.Playing;
-                GameWindow.DisplayManager.B();
+                GameWindow.DisplayManager.Repaint();
                 return;
             }
         }
@@ -702,7 +702,7 @@ public class Solitaire
             {
                 Card card = f[index];
                 f.Remove( card );
-                card.N = false;
+                card.FaceUp = false;
                 e.Insert( base.B( e.Count ), card );
             }
             Invalidate( new Rectangle( 248, 2, ( Dimensions.a + 1 ) * 2, Dimensions.b ) );
@@ -784,16 +784,16 @@ public class Solitaire
     {
         base.PaintBackground( (Graphics) null );
 
-        using ( SolidBrush table = new SolidBrush( Card.B( Card.A.Table ) ) )
+        using ( SolidBrush table = new SolidBrush( Card.ColorOf( Card.Part.Table ) ) )
             graphics.FillRectangle(
                 table,
-                Dimensions.n
+                Dimensions.ScoreSheet
             );
 
         int x = 35;
-        int y = Dimensions.n.Y + 2;
-        Rectangle cell = Dimensions.n;
-        // With Dimensions.n 484 wide, as OnParentChanged sets it, and three players: (484 - 35) /
+        int y = Dimensions.ScoreSheet.Y + 2;
+        Rectangle cell = Dimensions.ScoreSheet;
+        // With Dimensions.ScoreSheet 484 wide, as OnParentChanged sets it, and three players: (484 - 35) /
         // 3 = 149.
         int columnWidth = ( cell.Width - x ) / this.n.Length;
 
@@ -802,14 +802,14 @@ public class Solitaire
         using ( CardPainter painter = new CardPainter( graphics ) )
         {
             Pen pen = new Pen(
-                Card.B( Card.A.Border )
+                Card.ColorOf( Card.Part.Border )
             );
 
             for ( int player = 0; player < this.n.Length; player++ )
             {
-                graphics.DrawLine( pen, x, y, x, Dimensions.n.Bottom - 45 );
+                graphics.DrawLine( pen, x, y, x, Dimensions.ScoreSheet.Bottom - 45 );
                 cell.Location = new Point( x, y );
-                painter.A( this.n[player].E, Card.B( Card.A.Text ), Metrics.i, cell );
+                painter.DrawText( this.n[player].ShortName, Card.ColorOf( Card.Part.Text ), Metrics.i, cell );
                 x += columnWidth;
             }
             y += cell.Height + 3;
@@ -887,7 +887,7 @@ public class Solitaire
             this.PlaceStatusBox();
         }
 
-        GameWindow.DisplayManager.B();
+        GameWindow.DisplayManager.Repaint();
     }
 
     private void ChooseTrump(
@@ -1098,7 +1098,7 @@ public class Solitaire
     {
         Pile hand = i[g];
         // Takes the last card of m. g moves on only while v.b is false.
-        hand.A( ref m, m.Count - 1, g == 0 );
+        hand.MoveIn( ref m, m.Count - 1, g == 0 );
 
         if ( !v.b )
         if ( ( g = g + 1 ) == n.Length ) g = 0;
@@ -1118,7 +1118,7 @@ public class Solitaire
     {
         Invalidate(
           new Rectangle(
-              f.B( 0 ),
+              f.Location( 0 ),
               new Size( Dimensions.a + 2 << 1,
                         Dimensions.b
               )
@@ -1163,7 +1163,7 @@ public class Solitaire
 
             if ( !T_ )
             {
-                w = n[q].E + W( 10 );
+                w = n[q].ShortName + W( 10 );
                 ranks = DealEngine.A( i[q] );
                 DiscardOne( ref ranks );
                 DiscardOne( ref ranks );
@@ -1276,8 +1276,8 @@ public class Solitaire
                 k.Top - Dimensions.b >> 1
             ),
             new Size( width, Dimensions.b ),
-            Card.B( Card.A.Border ),
-            Card.B( Card.A.Table )
+            Card.ColorOf( Card.Part.Border ),
+            Card.ColorOf( Card.Part.Table )
         );
     }
 
@@ -1322,7 +1322,7 @@ public class Solitaire
             string text = GameState.StatusText;
             SizeF size = args.Graphics.MeasureString( text, Metrics.i );
             Brush brush = new SolidBrush(
-                Card.B( Card.A.Text )
+                Card.ColorOf( Card.Part.Text )
             );
 
             if ( size.Width > State.StatusBox.Width )
@@ -1398,8 +1398,8 @@ public class Solitaire
                 )
             );
 
-            this.f.Y = 2;
-            Dimensions.n = new Rectangle( 6, 6, 484, 358 );
+            this.f.FullCount = 2;
+            Dimensions.ScoreSheet = new Rectangle( 6, 6, 484, 358 );
         }
     }
 
@@ -1501,10 +1501,10 @@ public class Solitaire
             for ( int row = 0; row < rows; row++ )
                 total = total + base.K_( player, row );
 
-            painter.A(
+            painter.DrawText(
                 Math.Abs( total ).ToString(),
-                ( total > 0 )? Card.B( Card.A.Text )
-                             : Card.B( Card.A.Negative ),
+                ( total > 0 )? Card.ColorOf( Card.Part.Text )
+                             : Card.ColorOf( Card.Part.Negative ),
                 Metrics.i,
                 cell
             );
@@ -1520,8 +1520,8 @@ public class Solitaire
     {
         int result = 0;
 
-        // Below 50 in n[h].A the result stays 0, so InitializeGame keeps ChooseBid's value.
-        if ( this.n[h].A >= 50 )
+        // Below 50 in n[h].Strength the result stays 0, so InitializeGame keeps ChooseBid's value.
+        if ( this.n[h].Strength >= 50 )
         {
             Pile combined = new Pile();
             combined.E( new Point(
@@ -1774,16 +1774,16 @@ public class Solitaire
         int stock = this.m.Count;
         int talon = this.f.Count;
         // A talon of one always takes the last stock card. Otherwise this needs v.b, a talon other
-        // than 2, at most 26 stock cards and m.Z below 9.
+        // than 2, at most 26 stock cards and m.Countdown below 9.
         if ( talon == 1 ||
              (
                 this.v.b &&
                 talon != 2 &&
                 stock      <= 26  &&
-                this.m.Z   <   9
+                this.m.Countdown   <   9
              )
         ) {
-            f.A( ref m, stock - 1, false );
+            f.MoveIn( ref m, stock - 1, false );
             return true;
         }
         return false;
@@ -1886,7 +1886,7 @@ public class Solitaire
             finally
             {
                 // The display is refreshed even when the deal step threw.
-                GameWindow.DisplayManager.B();
+                GameWindow.DisplayManager.Repaint();
             }
         }
     }
@@ -2201,7 +2201,7 @@ public class Solitaire
         ArrayList suitRanks;
         foreach ( Card card in f )
         {
-            if ( base.B( 101 ) <= this.n[q].A )
+            if ( base.B( 101 ) <= this.n[q].Strength )
             {
                 suitRanks = (ArrayList) ranks[card.P];
                 suitRanks.Add( card.O );
@@ -2628,14 +2628,14 @@ public class Solitaire
         }
         PlaceStatusBox();
         t = GameWindow.GamePhase.Playing;
-        GameWindow.DisplayManager.B();
+        GameWindow.DisplayManager.Repaint();
     }
 
     private void RedealHands()
     {
         State.Engine.W( ref i, ref n );
         base.InitializeGame();
-        GameWindow.DisplayManager.B();
+        GameWindow.DisplayManager.Repaint();
     }
 
     private ArrayList PlayerIndices

@@ -26,8 +26,8 @@ public class DealTests
                 new int[] { game.i[0].Count, game.i[1].Count, game.i[2].Count, game.f.Count } );
             for ( int index = 0; index < 10; index++ )
             {
-                Assert.True( game.i[0][index].N );
-                Assert.False( game.i[1][index].N || game.i[2][index].N );
+                Assert.True( game.i[0][index].FaceUp );
+                Assert.False( game.i[1][index].FaceUp || game.i[2][index].FaceUp );
                 if ( index > 0 )
                 {
                     Card before = game.i[0][index - 1], card = game.i[0][index];
@@ -45,12 +45,12 @@ public class DealTests
         Pile stock = new Pile();
         foreach ( int code in new int[] { 45, 12, 47, 18, 33, 41 } )
             stock.Add( new Card( code / 10, code % 10 ) );
-        stock.Z = 10;
+        stock.Countdown = 10;
         Pile hand = new Pile();
         while ( stock.Count > 1 )
-            hand.A( ref stock, 0, true );
-        hand.A( ref stock, 0, false );
-        Assert.Equal( 4, stock.Z );
+            hand.MoveIn( ref stock, 0, true );
+        hand.MoveIn( ref stock, 0, false );
+        Assert.Equal( 4, stock.Countdown );
         int[] order = new int[hand.Count];
         for ( int index = 0; index < hand.Count; index++ )
             order[index] = hand[index].P * 10 + hand[index].O;
@@ -69,7 +69,7 @@ public class DealTests
         // The last card went in face down: only face-up cards count with true.
         Assert.True( hand.O( 4, true ) );
         Assert.True( hand.O( 4, false ) );
-        hand.X( 4, 7 ).N = hand.X( 4, 5 ).N = false;
+        hand.X( 4, 7 ).FaceUp = hand.X( 4, 5 ).FaceUp = false;
         Assert.False( hand.O( 4, true ) );
         int count = 1;
         Assert.Equal( 13, hand.W( 4, ref count ) );

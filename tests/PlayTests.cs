@@ -31,11 +31,11 @@ public class PlayTests
 
             game.Step();
             game.Step();
-            Assert.True( game.f[0].N && game.f[1].N );
+            Assert.True( game.f[0].FaceUp && game.f[1].FaceUp );
             game.Step();
             Assert.Equal( 10, game.i[1].Count );
             Assert.Equal( 2, game.f.Count );
-            Assert.False( game.f[0].N || game.f[1].N );
+            Assert.False( game.f[0].FaceUp || game.f[1].FaceUp );
             game.Step();
             // The tricks start with the declarer to lead; the cards laid aside stay aside.
             Assert.Equal( 1, game.g );
@@ -164,7 +164,7 @@ public class PlayTests
             game.Pick( game.i[0].X( 4, 1 ) );
             game.Pick( game.i[0].X( 4, 2 ) );
             game.Step();
-            Assert.True( game.f[0].N && game.f[1].N );
+            Assert.True( game.f[0].FaceUp && game.f[1].FaceUp );
             Assert.Equal( 10, game.p[2] );
             Assert.Equal( 2, table.State.PairCounts[2] );
             Assert.Equal( 1, table.State.CardCounts[2] );

@@ -88,7 +88,7 @@ public class ScoreTests
             Assert.Equal( new int[] { 1, 1, 0 }, state.CardCounts );
             using ( Bitmap board = table.Window.RenderScores() )
             {
-                int top = game.Height - 4 - ResourceCache.g.Height - Dimensions.b + 30;
+                int top = game.Height - 4 - ResourceCache.NameFont.Height - Dimensions.b + 30;
                 Assert.True( Has( board, new Rectangle( 50, top, 40, 20 ), Light ) );
                 Assert.False( Has( board, new Rectangle( 222, top, 40, 20 ), Light ) );
             }

@@ -185,7 +185,7 @@ sealed class Table
                 hand.Remove( given );
                 Pile single = new Pile();
                 single.Add( wanted );
-                hand.A( ref single, 0, hand == Game.i[0] );
+                hand.MoveIn( ref single, 0, hand == Game.i[0] );
             }
             kept.Add( wanted );
         }
