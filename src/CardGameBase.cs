@@ -20,7 +20,7 @@ public abstract class CardGameBase
     /// <summary>
     /// trick, played cards, talon (later the declarer's discards) and stock
     /// </summary>
-    protected internal Pile d = new Pile(), e = new Pile(), f = new Pile(), m = new Pile();
+    protected internal Pile d = new Pile(), Played = new Pile(), Talon = new Pile(), Stock = new Pile();
 
     /// <summary>
     /// the hands, seat 0 is the human
@@ -30,36 +30,36 @@ public abstract class CardGameBase
     /// <summary>
     /// the seats
     /// </summary>
-    protected internal PileDefinition[] n;
+    protected internal PileDefinition[] Seats;
 
     /// <summary>
     /// seat to play, chooser of this deal, declarer
     /// </summary>
-    protected internal int g, h, q;
+    protected internal int g, Chooser, Declarer;
 
     /// <summary>
     /// points of this deal, per seat
     /// </summary>
-    protected internal int[] p;
+    protected internal int[] Points;
 
     /// <summary>
     /// booked score rows, per seat one int per contract
     /// </summary>
-    protected internal ArrayList[] l;
+    protected internal ArrayList[] ScoreRows;
 
     protected internal Deck o;
 
-    protected internal GameWindow.GamePhase t;
+    protected internal GameWindow.GamePhase Phase;
 
     /// <summary>
     /// the message line above the bottom hand
     /// </summary>
-    protected Control k = new Label();
+    protected Control MessageLabel = new Label();
 
     /// <summary>
     /// anchor points of the side seats
     /// </summary>
-    protected ArrayList j = new ArrayList();
+    protected ArrayList Anchors = new ArrayList();
 
     protected internal StateBase v;
 
@@ -88,25 +88,25 @@ public abstract class CardGameBase
     protected CardGameBase( PileDefinition[] definitions, int variant, System.Reflection.Module module )
     {
         this.module = module;
-        n = definitions;
+        Seats = definitions;
         o = new Deck( (int) ( (ArrayList) RankGroups[0] )[variant] );
-        i = new Pile[n.Length];
-        p = new int[n.Length];
-        l = new ArrayList[n.Length];
-        for ( int seat = 0; seat < n.Length; seat++ )
+        i = new Pile[Seats.Length];
+        Points = new int[Seats.Length];
+        ScoreRows = new ArrayList[Seats.Length];
+        for ( int seat = 0; seat < Seats.Length; seat++ )
         {
             i[seat] = new Pile();
-            l[seat] = new ArrayList( new int[ContractCount] );
+            ScoreRows[seat] = new ArrayList( new int[ContractCount] );
         }
         // The first NewDeal moves the chooser on to seat 0.
-        h = n.Length - 1;
+        Chooser = Seats.Length - 1;
         Size = new Size( 496, 560 );
         BackColor = Color.Green;
         DoubleBuffered = true;
-        k.Size = new Size( 496, 16 );
-        k.ForeColor = Color.Yellow;
-        k.BackColor = Color.Transparent;
-        Controls.Add( k );
+        MessageLabel.Size = new Size( 496, 16 );
+        MessageLabel.ForeColor = Color.Yellow;
+        MessageLabel.BackColor = Color.Transparent;
+        Controls.Add( MessageLabel );
         timer.Tick += delegate { Step(); };
         MouseUp += OnTableClick;
     }
@@ -155,30 +155,30 @@ public abstract class CardGameBase
     {
         if ( !UsesCompactLayout )
             return false;
-        h = ( h + 1 ) % n.Length;
-        m.Clear();
+        Chooser = ( Chooser + 1 ) % Seats.Length;
+        Stock.Clear();
         for ( int suit = 1; suit < 5; suit++ )
             for ( int rank = 1; rank <= o.b; rank++ )
-                m.Add( new Card( suit, rank ) );
-        for ( int index = m.Count - 1; index > 0; index-- )
+                Stock.Add( new Card( suit, rank ) );
+        for ( int index = Stock.Count - 1; index > 0; index-- )
         {
-            int other = B( index + 1 );
-            Card card = m[index];
-            m[index] = m[other];
-            m[other] = card;
+            int other = RandomNumber( index + 1 );
+            Card card = Stock[index];
+            Stock[index] = Stock[other];
+            Stock[other] = card;
         }
-        m.Countdown = 9 + B( m.Count - 9 );
+        Stock.Countdown = 9 + RandomNumber( Stock.Count - 9 );
         d.Clear();
-        e.Clear();
-        f.Clear();
+        Played.Clear();
+        Talon.Clear();
         foreach ( Pile hand in i )
             hand.Clear();
-        p = new int[n.Length];
+        Points = new int[Seats.Length];
         v.b = false;
         v.C = true;
         a = null;
-        t = GameWindow.GamePhase.Ready;
-        w = "";
+        Phase = GameWindow.GamePhase.Ready;
+        MessageText = "";
         backColor = Color.Navy;
         LayoutPiles();
         LayoutControls();
@@ -188,9 +188,9 @@ public abstract class CardGameBase
     /// <summary>
     /// starts dealing, one card a tick
     /// </summary>
-    protected void J_()
+    protected void StartDealing()
     {
-        g = h;
+        g = Chooser;
         stage = Stage.Dealing;
         timer.Interval = 60;
         timer.Start();
@@ -208,15 +208,15 @@ public abstract class CardGameBase
             DealFromStock();
             break;
         case Stage.Contract:
-            if ( t == GameWindow.GamePhase.Playing )
+            if ( Phase == GameWindow.GamePhase.Playing )
                 stage = Stage.Talon;
             break;
         case Stage.Talon:
             UpdateOrRecycle();
             break;
         case Stage.Exchange:
-            while ( f.Count != 0 )
-                i[q].MoveIn( ref f, 0, T_ );
+            while ( Talon.Count != 0 )
+                i[Declarer].MoveIn( ref Talon, 0, HumanDeclares );
             stage = Stage.Recycle;
             ComputeValidMoves();
             Invalidate();
@@ -228,7 +228,7 @@ public abstract class CardGameBase
                 RecycleWaste();
             break;
         case Stage.Tricks:
-            if ( d.Count == FanOutCount )
+            if ( d.Count == TrickSize )
             {
                 AutoMoveStep();
             }
@@ -266,7 +266,7 @@ public abstract class CardGameBase
     /// </summary>
     protected virtual void UpdateOrRecycle()
     {
-        L( ref f );
+        TurnFaceUp( ref Talon );
         stage = Stage.Exchange;
         Invalidate();
     }
@@ -285,7 +285,7 @@ public abstract class CardGameBase
     protected virtual void InitializeGame()
     {
         stage = Stage.Tricks;
-        g = q;
+        g = Declarer;
         HandleActivation( this, EventArgs.Empty );
     }
 
@@ -301,7 +301,7 @@ public abstract class CardGameBase
             if ( trumps || d[index].P == d[winner].P && d[index].O > d[winner].O )
                 winner = index;
         }
-        g = ( g + winner ) % n.Length;
+        g = ( g + winner ) % Seats.Length;
         ClearPendingMove();
     }
 
@@ -313,7 +313,7 @@ public abstract class CardGameBase
         foreach ( Card card in d )
         {
             card.FaceUp = false;
-            e.Add( card );
+            Played.Add( card );
         }
         d.Clear();
         if ( !ResetDealState() )
@@ -337,7 +337,7 @@ public abstract class CardGameBase
     /// </summary>
     private void NextSeat()
     {
-        if ( g == MaxRedeals ) g = 0;
+        if ( g == SeatCount ) g = 0;
         HandleActivation( this, EventArgs.Empty );
     }
 
@@ -365,19 +365,19 @@ public abstract class CardGameBase
     {
         if ( stage == Stage.Discard )
         {
-            w = "";
+            MessageText = "";
             if ( !IsPickUpAllowed( card ) )
                 return;
-            K_( card, new MoveRequest( false ) );
-            if ( f.Count == 2 )
+            LayAside( card, new MoveRequest( false ) );
+            if ( Talon.Count == 2 )
                 stage = Stage.Recycle;
         }
-        else if ( stage == Stage.Tricks && g == 0 && d.Count < FanOutCount )
+        else if ( stage == Stage.Tricks && g == 0 && d.Count < TrickSize )
         {
-            w = "";
+            MessageText = "";
             if ( !CanAcceptCard( card ) )
                 return;
-            C( card, ref i[0] );
+            PlayCard( card, ref i[0] );
             CompleteSelection();
             NextSeat();
         }
@@ -390,19 +390,19 @@ public abstract class CardGameBase
     {
         if ( d.Count == 0 || card.P == d[0].P )
             return true;
-        if ( C( d[0].P ) )
+        if ( MustFollow( d[0].P ) )
             return false;
-        return v.A == 0 || card.P == v.A || !C( v.A );
+        return v.A == 0 || card.P == v.A || !MustFollow( v.A );
     }
 
     /// <summary>
     /// true, with a message, when the human holds the suit and so must follow it
     /// </summary>
-    protected bool C( int suit )
+    protected bool MustFollow( int suit )
     {
         if ( i[0].Q( suit ) == 0 )
             return false;
-        w = W( 9 ) + W( 18 + suit );
+        MessageText = W( 9 ) + W( 18 + suit );
         return true;
     }
 
@@ -413,7 +413,7 @@ public abstract class CardGameBase
     /// <summary>
     /// random number 0 to count - 1
     /// </summary>
-    protected int B( int count )
+    protected int RandomNumber( int count )
     {
         return random.Next( count );
     }
@@ -421,7 +421,7 @@ public abstract class CardGameBase
     /// <summary>
     /// plays the card from the hand into the trick
     /// </summary>
-    protected void C( Card card, ref Pile hand )
+    protected void PlayCard( Card card, ref Pile hand )
     {
         hand.Remove( card );
         card.FaceUp = true;
@@ -432,7 +432,7 @@ public abstract class CardGameBase
     /// <summary>
     /// turns the pile face up
     /// </summary>
-    protected void L( ref Pile pile )
+    protected void TurnFaceUp( ref Pile pile )
     {
         foreach ( Card card in pile )
             card.FaceUp = true;
@@ -441,24 +441,24 @@ public abstract class CardGameBase
     /// <summary>
     /// booked score of a seat in a row
     /// </summary>
-    protected int K_( int seat, int row )
+    protected int BookedScore( int seat, int row )
     {
-        return (int) l[seat][row];
+        return (int) ScoreRows[seat][row];
     }
 
     /// <summary>
-    /// lays a card of the declarer aside into f
+    /// lays a card of the declarer aside into Talon
     /// </summary>
-    protected void K_( Card card, MoveRequest request )
+    protected void LayAside( Card card, MoveRequest request )
     {
-        f.MoveIn( ref i[q], i[q].IndexOf( card ), request.FaceUp );
+        Talon.MoveIn( ref i[Declarer], i[Declarer].IndexOf( card ), request.FaceUp );
         Invalidate();
     }
 
     /// <summary>
     /// the lowest (or the highest) card of the suit in the pile, or null
     /// </summary>
-    protected Card M_( ref Pile pile, int suit, bool lowest )
+    protected Card LowestOrHighest( ref Pile pile, int suit, bool lowest )
     {
         return lowest ? pile.P( suit ) : pile.X( suit );
     }
@@ -467,7 +467,7 @@ public abstract class CardGameBase
     /// plays g's card of that suit and rank when g holds it and the engine's view of the trick
     /// (won for sure, or not) is the wanted one
     /// </summary>
-    protected bool M_( int suit, int rank, bool win, ref DealEngine engine )
+    protected bool TryPlay( int suit, int rank, bool win, ref DealEngine engine )
     {
         Card card = i[g].X( suit, rank );
         if ( card == null )
@@ -476,14 +476,14 @@ public abstract class CardGameBase
         bool wins = engine.S( g, v.A, d.Count, suit, ref above, true ) && above == rank;
         if ( wins != win )
             return false;
-        C( card, ref i[g] );
+        PlayCard( card, ref i[g] );
         return true;
     }
 
     /// <summary>
     /// the seat's longest suit, or with longest false the shortest it holds
     /// </summary>
-    protected int F_( int seat, bool longest )
+    protected int SuitByLength( int seat, bool longest )
     {
         int chosen = 0, chosenCount = 0;
         for ( int suit = 1; suit < 5; suit++ )
@@ -501,7 +501,7 @@ public abstract class CardGameBase
     /// <summary>
     /// keeps a declarer with trumps from laying aside its aces while other candidates are left
     /// </summary>
-    protected void S( ref Hashtable ranks )
+    protected void KeepAces( ref Hashtable ranks )
     {
         int count = 0;
         foreach ( ArrayList list in ranks.Values )
@@ -519,7 +519,7 @@ public abstract class CardGameBase
     /// <summary>
     /// the kind of contract expected before a deal: the card backs show it
     /// </summary>
-    protected void A( bool positive )
+    protected void ShowExpectedContract( bool positive )
     {
         backColor = positive ? Color.Teal : Color.Maroon;
     }
@@ -527,15 +527,15 @@ public abstract class CardGameBase
     /// <summary>
     /// the human declarer (seat 0)
     /// </summary>
-    protected bool T_
+    protected bool HumanDeclares
     {
-        get { return q == 0; }
+        get { return Declarer == 0; }
     }
 
     /// <summary>
     /// where the stock lies
     /// </summary>
-    protected Point O_
+    protected Point StockLocation
     {
         get { return new Point( 496 - Dimensions.a >> 1, 2 ); }
     }
@@ -543,10 +543,10 @@ public abstract class CardGameBase
     /// <summary>
     /// the message to the player
     /// </summary>
-    protected internal string w
+    protected internal string MessageText
     {
-        get { return k.Text; }
-        set { k.Text = value; }
+        get { return MessageLabel.Text; }
+        set { MessageLabel.Text = value; }
     }
 
     #endregion
@@ -557,7 +557,7 @@ public abstract class CardGameBase
     /// a banner over the table for the human declarer of a trump contract: the sign of the longest
     /// suit names it trump, the other button plays without trump
     /// </summary>
-    protected void X( Point location, Size size, Color border, Color fill )
+    protected void OpenBanner( Point location, Size size, Color border, Color fill )
     {
         banner = new Panel();
         banner.Location = location;
@@ -568,7 +568,7 @@ public abstract class CardGameBase
         trump.Size = new Size( width, size.Height - 8 );
         trump.Location = new Point( 4, 4 );
         trump.BackColor = fill;
-        ( (Button) trump ).Image = GameWindow.DisplayManager.SuitSign( F_( h, true ), fill );
+        ( (Button) trump ).Image = GameWindow.DisplayManager.SuitSign( SuitByLength( Chooser, true ), fill );
         trump.Click += delegate { CloseBanner(); RefreshAll(); };
         Control lowest = HandRenderer.CreateButton( W( 12 ), true, width );
         lowest.Size = trump.Size;
@@ -591,11 +591,11 @@ public abstract class CardGameBase
     /// <summary>
     /// the table: the piles and the trump sign
     /// </summary>
-    protected void u( PaintEventArgs args )
+    protected void PaintTable( PaintEventArgs args )
     {
         Graphics graphics = args.Graphics;
-        DrawPile( graphics, m );
-        DrawPile( graphics, f );
+        DrawPile( graphics, Stock );
+        DrawPile( graphics, Talon );
         foreach ( Pile hand in i )
             DrawPile( graphics, hand );
         DrawPile( graphics, d );
@@ -606,7 +606,7 @@ public abstract class CardGameBase
     /// <summary>
     /// each seat's won piles, face down from origins on by offsets
     /// </summary>
-    protected void E( int[] counts, Point[] origins, Point[] offsets, Graphics graphics )
+    protected void PaintWonPiles( int[] counts, Point[] origins, Point[] offsets, Graphics graphics )
     {
         for ( int seat = 0; seat < counts.Length; seat++ )
         {
@@ -671,7 +671,7 @@ public abstract class CardGameBase
     /// </summary>
     protected virtual void LayoutPiles()
     {
-        m.E( O_, 4, 1f, 1f );
+        Stock.E( StockLocation, 4, 1f, 1f );
     }
 
     /// <summary>
@@ -679,8 +679,8 @@ public abstract class CardGameBase
     /// </summary>
     protected virtual void LayoutControls()
     {
-        k.Width = Width;
-        k.BringToFront();
+        MessageLabel.Width = Width;
+        MessageLabel.BringToFront();
     }
 
     protected virtual void UpdateStatusText()
@@ -708,8 +708,8 @@ public abstract class CardGameBase
     protected abstract object CombineBytes( object first, object second );
     protected abstract bool UsesCompactLayout { get; }
     protected abstract ArrayList RankGroups { get; }
-    protected abstract int FanOutCount { get; }
-    protected abstract int MaxRedeals { get; }
+    protected abstract int TrickSize { get; }
+    protected abstract int SeatCount { get; }
 
     #endregion
 

@@ -17,7 +17,7 @@ public class DealEngine
     /// <summary>
     /// number of suits
     /// </summary>
-    public int a = 4;
+    public int SuitCount = 4;
 
     private Pile trick;
     private Pile talon;
@@ -46,7 +46,7 @@ public class DealEngine
     {
         this.hands = hands;
         if ( voids == null )
-            voids = new bool[seats.Length, a + 1];
+            voids = new bool[seats.Length, SuitCount + 1];
     }
 
     /// <summary>
@@ -112,7 +112,7 @@ public class DealEngine
     /// </summary>
     public void Q( int seat, ref ArrayList list )
     {
-        for ( int suit = 1; suit <= a; suit++ )
+        for ( int suit = 1; suit <= SuitCount; suit++ )
         {
             if ( hands[seat].Q( suit ) == 0 ) continue;
             bool alone = true;

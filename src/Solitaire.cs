@@ -36,7 +36,7 @@ public class Solitaire
         if ( State.IsDebugMode && !State.HasSelection )
         {
             int winner = 0;
-            for ( int index = 1; index < n.Length; index++ )
+            for ( int index = 1; index < Seats.Length; index++ )
             {
                 if ( d[winner].P != d[index].P || d[winner].O >= d[index].O )
                 {
@@ -44,11 +44,11 @@ public class Solitaire
                         winner = index;
                 }
             }
-            // g moves forward by winner seats, wrapping at n.Length, before ClearPendingMove
+            // g moves forward by winner seats, wrapping at Seats.Length, before ClearPendingMove
             // scores d for g.
             for ( ; winner != 0; winner-- )
             {
-                if ( ( g = g + 1 ) == n.Length ) g = 0;
+                if ( ( g = g + 1 ) == Seats.Length ) g = 0;
             }
             ClearPendingMove();
             return;
@@ -81,15 +81,15 @@ public class Solitaire
                 Metrics.i,
                 new Rectangle( 6, top, left, cell.Height )
             );
-            // Scores are drawn only for rows already booked in l[0]. Later rows show just their
+            // Scores are drawn only for rows already booked in ScoreRows[0]. Later rows show just their
             // number.
-            if ( first <= l[0].Count )
+            if ( first <= ScoreRows[0].Count )
             {
-                for ( player = 0; player < this.n.Length; player++ )
+                for ( player = 0; player < this.Seats.Length; player++ )
                 {
                     cell.Location = new Point( left + 9, top );
                     // The sign is dropped for display, and a zero score leaves its cell blank.
-                    score = Math.Abs( base.K_( player, first - 1 ) );
+                    score = Math.Abs( base.BookedScore( player, first - 1 ) );
                     if ( score != 0 )
                         painter.DrawText( score.ToString(), Card.ColorOf( Card.Part.Border ), Metrics.i, cell );
                     left += columnWidth;
@@ -124,22 +124,22 @@ public class Solitaire
         v.X = Point.Empty;
         State.IsHidden = false;
         int offset = (int) CardGameBase.A( 2, 5 );
-        // Subtraction binds tighter than >>, so this is (Height - k.Height) / 2 minus
+        // Subtraction binds tighter than >>, so this is (Height - MessageLabel.Height) / 2 minus
         // Dimensions.b.
-        int sideTop = ( this.Height - this.k.Height >> 1 ) - Dimensions.b;
+        int sideTop = ( this.Height - this.MessageLabel.Height >> 1 ) - Dimensions.b;
         i[1].E( new Point( 2, sideTop ), 2, 2f, 0f );
-        i[n.Length - 1].E(
+        i[Seats.Length - 1].E(
             new Point( 496 - Dimensions.a - 2, sideTop ),
             2, -2f, 0f
         );
         // << binds looser than +, so the x is 496 - (2 + Dimensions.a) * 2.
-        f.E(
+        Talon.E(
             new Point( 496 - ( 2 + Dimensions.a << 1 ), 2 ),
             1, (float) ( 2 + Dimensions.a ), 0f
         );
         i[0].E(
             new Point( 2, this.Height - Dimensions.b - 2 ),
-            1, (int) CardGameBase.A( 2, o.a / n.Length ), 0f
+            1, (int) CardGameBase.A( 2, o.a / Seats.Length ), 0f
         );
         base.LayoutControls();
         // Halfway between sideTop and the top of the bottom row (Height - Dimensions.b - 2), where
@@ -148,8 +148,8 @@ public class Solitaire
             new Point( 2 + offset, sideTop + this.Height - Dimensions.b - 2 >> 1 ),
             1, (float) offset, 0f
         );
-        State.Y = O_;
-        base.J_();
+        State.Y = StockLocation;
+        base.StartDealing();
     }
 
     protected override void ClearPendingMove()
@@ -188,10 +188,10 @@ public class Solitaire
             i[0].Q( 4 ) != i[0].Count &&
             HasSpecialSuitRule
         ) {
-            w = W( 13 ) + State.BoardController.Prefix;
+            MessageText = W( 13 ) + State.BoardController.Prefix;
             return false;
         }
-        // Under Sound the led suit must be followed unless C(suit) allows otherwise. A player
+        // Under Sound the led suit must be followed unless MustFollow(suit) allows otherwise. A player
         // holding the o.c card of suit 4 must play that card when not following. This branch
         // decides alone; the base check is not consulted.
         if ( d.Count > 0 && HasOption( GameOption.Sound ) )
@@ -199,13 +199,13 @@ public class Solitaire
             int suit = d[0].P;
             if ( suit != card.P )
             {
-                if ( C( suit ) )
+                if ( MustFollow( suit ) )
                     return false;
 
                 Card special = i[0].X( 4, o.c );
                 if ( special != null && !card.Equals( special ) )
                 {
-                    w = W( 9 ) + W( 0 );
+                    MessageText = W( 9 ) + W( 0 );
                     return false;
                 }
             }
@@ -224,9 +224,9 @@ public class Solitaire
 
     protected override void DealFromStock()
     {
-        if ( m.Count == 0 )
+        if ( Stock.Count == 0 )
         {
-            State.ResetCounts( n.Length );
+            State.ResetCounts( Seats.Length );
             base.DealFromStock();
             return;
         }
@@ -244,18 +244,18 @@ public class Solitaire
         int step = ( this.Height - Dimensions.ScoreSheet.Bottom - 20 - 10 * Dimensions.b - ResourceCache.NameFont.Height ) / 9
                    + Dimensions.b;
         int left = 40;
-        int spacing = (int) CardGameBase.A( left, this.n.Length );
+        int spacing = (int) CardGameBase.A( left, this.Seats.Length );
         try
         {
             Rectangle nameBox = new Rectangle( 0, 0, Dimensions.a, ResourceCache.NameFont.Height );
-            Point[] origins = new Point[this.n.Length];
-            Point[] offsets = new Point[this.n.Length];
+            Point[] origins = new Point[this.Seats.Length];
+            Point[] offsets = new Point[this.Seats.Length];
             SolidBrush brush = new SolidBrush( Card.ColorOf( Card.Part.Counter ) );
             Bitmap icon = GameWindow.DisplayManager.SuitSign( 4, this.BackColor );
 
             using ( CardPainter painter = new CardPainter( graphics ) )
             {
-                for ( int player = 0; player < this.n.Length; player++ )
+                for ( int player = 0; player < this.Seats.Length; player++ )
                 {
                     nameBox.Location = new Point(
                         left + player * spacing,
@@ -263,7 +263,7 @@ public class Solitaire
                     );
                     // Only players with at least one counted pile get a name label.
                     if ( State.CardCounts[player] != 0 )
-                        painter.DrawText( this.n[player].Name, Card.ColorOf( Card.Part.Highlight ), ResourceCache.NameFont, nameBox );
+                        painter.DrawText( this.Seats[player].Name, Card.ColorOf( Card.Part.Highlight ), ResourceCache.NameFont, nameBox );
 
                     origins[player] = new Point(
                         left + player * spacing,
@@ -310,7 +310,7 @@ public class Solitaire
             }
             icon.Dispose();
             brush.Dispose();
-            base.E( State.CardCounts, origins, offsets, graphics );
+            base.PaintWonPiles( State.CardCounts, origins, offsets, graphics );
 
             // 4 is the "no player" value set by ResetCounts; ScoreTrick stores a seat index here.
             if ( State.AceColumn != 4 )
@@ -322,7 +322,7 @@ public class Solitaire
                         new Size( Dimensions.a, Dimensions.b )
                     );
                     // Raised by step for each counted pile beyond the first, matching the -step
-                    // offsets handed to base.E for each player.
+                    // offsets handed to base.PaintWonPiles for each player.
                     target.Offset( 0, -step * ( State.CardCounts[State.AceColumn] - 1 ) );
                     graphics.DrawImage(
                         image, target, 0, 0, Dimensions.a, Dimensions.b,
@@ -350,10 +350,10 @@ public class Solitaire
         {
             int rank = d.X( suit ).O;
             int next = g + 1;
-            // Wraps at MaxRedeals (3), so seat 2 is followed by seat 0.
-            if ( next == MaxRedeals ) next = 0;
+            // Wraps at SeatCount (3), so seat 2 is followed by seat 0.
+            if ( next == SeatCount ) next = 0;
 
-            bool nextIsNotDeclarer = q != next;
+            bool nextIsNotDeclarer = Declarer != next;
             bool nextVoid = i[next].Q( suit ) == 0;
             bool nextHasTrump = i[next].Q( v.A ) != 0;
 
@@ -366,9 +366,9 @@ public class Solitaire
             )
                 return hand.P( suit );
 
-            if ( q != g )
+            if ( Declarer != g )
             {
-                bool declarerVoid = i[q].Q( suit ) == 0;
+                bool declarerVoid = i[Declarer].Q( suit ) == 0;
                 if ( !nextVoid && firstCard && nextIsNotDeclarer )
                 {
                     choice = NextHigher( suit, rank );
@@ -379,14 +379,14 @@ public class Solitaire
                         nextBest.O < choice.O &&
                         !declarerVoid &&
                         ( i[next].Q( suit ) > 1 || !nextHasTrump ) &&
-                        i[q].X( suit ).O < choice.O
+                        i[Declarer].X( suit ).O < choice.O
                     )
                         return hand.P( suit );
                 }
                 if ( secondCard && d[1].P == suit )
                 {
-                    // Widened so it also holds when q's X card of the suit outranks g's.
-                    declarerVoid = declarerVoid || i[q].X( suit ).O > hand.X( suit ).O;
+                    // Widened so it also holds when Declarer's X card of the suit outranks g's.
+                    declarerVoid = declarerVoid || i[Declarer].X( suit ).O > hand.X( suit ).O;
                     if (
                         nextIsNotDeclarer && ( d[1].O == rank || declarerVoid ) ||
                         !nextIsNotDeclarer && ( d[0].O == rank || declarerVoid )
@@ -400,7 +400,7 @@ public class Solitaire
 
             // IsTrickFavourable reads d[1]. The && order evaluates it only when d holds exactly
             // two cards.
-            if ( g == q || g != 0 && secondCard && IsTrickFavourable )
+            if ( g == Declarer || g != 0 && secondCard && IsTrickFavourable )
             {
                 if ( State.Engine.S( g, v.A, d.Count, suit, ref rank, true ) )
                     choice = hand.X( suit, rank );
@@ -417,14 +417,14 @@ public class Solitaire
                     )
                         choice = NextHigher( suit, rank );
                 }
-                else if ( i[q].Q( suit ) != 0 )
+                else if ( i[Declarer].Q( suit ) != 0 )
                 {
-                    int declarerRank = i[q].X( suit ).O;
+                    int declarerRank = i[Declarer].X( suit ).O;
                     if ( declarerRank > rank )
                         rank = declarerRank;
                     choice = NextHigher( suit, rank );
                 }
-                else if ( suit != v.A && i[q].Q( v.A ) == 0 )
+                else if ( suit != v.A && i[Declarer].Q( v.A ) == 0 )
                 {
                     choice = NextHigher( suit, rank );
                 }
@@ -453,15 +453,15 @@ public class Solitaire
                 // 0 when d holds no card of suit v.A. Engine.P may change it through ref.
                 int trumpRank = choice == null ? 0 : choice.O;
                 choice = null;
-                if ( g == q || g != 0 && d.Count == 2 && IsTrickFavourable )
+                if ( g == Declarer || g != 0 && d.Count == 2 && IsTrickFavourable )
                 {
                     if ( State.Engine.P( g, v.A, d.Count, suit, ref trumpRank ) )
                         choice = hand.X( v.A, trumpRank );
                 }
                 else
                 {
-                    if ( firstCard && !IsDeclarerPrevious && i[q].Q( suit ) == 0 )
-                        choice = HigherThanHolder( v.A, q );
+                    if ( firstCard && !IsDeclarerPrevious && i[Declarer].Q( suit ) == 0 )
+                        choice = HigherThanHolder( v.A, Declarer );
                     if ( secondCard && IsTrickFavourable && trumpRank != 0 )
                         choice = NextHigher( v.A, trumpRank );
                 }
@@ -476,7 +476,7 @@ public class Solitaire
                 State.Engine.W( g, v.A );
             choice = FindSourceCard( suit );
             if ( choice == null )
-                choice = hand.X( base.F_( g, true ) );
+                choice = hand.X( base.SuitByLength( g, true ) );
         }
         return choice;
     }
@@ -494,17 +494,17 @@ public class Solitaire
         case 0:
             State.StatusBox.Location = new Point(
                 this.Width - State.StatusBox.Width,
-                this.Height - Dimensions.b - 4 - this.k.Height - State.StatusBox.Height
+                this.Height - Dimensions.b - 4 - this.MessageLabel.Height - State.StatusBox.Height
             );
             break;
         case 2:
             State.StatusBox.Location = new Point(
-                ( (Point) j[1] ).X - 82,
-                ( (Point) j[1] ).Y - State.StatusBox.Height - 12
+                ( (Point) Anchors[1] ).X - 82,
+                ( (Point) Anchors[1] ).Y - State.StatusBox.Height - 12
             );
             break;
         default:
-            anchor = (Point) j[g - 1];
+            anchor = (Point) Anchors[g - 1];
             x = g == 1 ? anchor.X + Dimensions.a + 12 : anchor.X - 82;
             State.StatusBox.Location = new Point( x, anchor.Y - State.StatusBox.Height - 12 );
             break;
@@ -552,7 +552,7 @@ public class Solitaire
             catch { }
             if ( card != null )
             {
-                C( card, ref hand );
+                PlayCard( card, ref hand );
                 return;
             }
         }
@@ -611,7 +611,7 @@ public class Solitaire
                     }
                 }
                 if ( card == null )
-                    card = hand.X( base.F_( g, true ) );
+                    card = hand.X( base.SuitByLength( g, true ) );
             }
             else
             {
@@ -634,17 +634,17 @@ public class Solitaire
         }
         else
         {
-            int highest = base.M_( ref d, suit, State.CanFinish ).O;
+            int highest = base.LowestOrHighest( ref d, suit, State.CanFinish ).O;
             if ( !simple )
             {
                 // remaining counts g as well, and the pre-decrement drops it. With three players,
                 // one card in d means one other player is checked; two cards in d means none.
-                int remaining = this.n.Length - d.Count;
+                int remaining = this.Seats.Length - d.Count;
                 int other = g + 1;
                 while ( ( remaining = remaining - 1 ) > 0 )
                 {
                     // Wraps before use, so with g at the last seat the next one checked is seat 0.
-                    if ( other == this.n.Length ) other = 0;
+                    if ( other == this.Seats.Length ) other = 0;
                     ArrayList ranks = State.Engine.K( g, other, suit );
                     if ( ranks.Count > 0 && (int) ranks[0] > highest )
                         highest = (int) ranks[0];
@@ -671,10 +671,10 @@ public class Solitaire
                         card = hand.X( suit, highest );
                 }
                 if ( card == null )
-                    card = base.M_( ref hand, suit, !State.CanFinish );
+                    card = base.LowestOrHighest( ref hand, suit, !State.CanFinish );
             }
         }
-        C( card, ref hand );
+        PlayCard( card, ref hand );
     }
 
     protected override void RecycleWaste()
@@ -683,27 +683,27 @@ public class Solitaire
         {
             v.b = true;
             bool fresh = !v.C;
-            State.Engine.N( q, ref e, ref n, fresh );
+            State.Engine.N( Declarer, ref Played, ref Seats, fresh );
             if ( fresh )
             {
-                L( ref f );
-                // q == 0 ? 2 : q - 1 is the seat before q among three.
-                ScoreTrick( ref f, q == 0 ? 2 : q - 1 );
-                t = GameWindow.GamePhase.Playing;
+                TurnFaceUp( ref Talon );
+                // Declarer == 0 ? 2 : Declarer - 1 is the seat before Declarer among three.
+                ScoreTrick( ref Talon, Declarer == 0 ? 2 : Declarer - 1 );
+                Phase = GameWindow.GamePhase.Playing;
                 GameWindow.DisplayManager.Repaint();
                 return;
             }
         }
         else
         {
-            int index = f.Count;
-            // Walks f backwards because each card is removed as it is moved into e.
+            int index = Talon.Count;
+            // Walks Talon backwards because each card is removed as it is moved into Played.
             while ( index-- > 0 )
             {
-                Card card = f[index];
-                f.Remove( card );
+                Card card = Talon[index];
+                Talon.Remove( card );
                 card.FaceUp = false;
-                e.Insert( base.B( e.Count ), card );
+                Played.Insert( base.RandomNumber( Played.Count ), card );
             }
             Invalidate( new Rectangle( 248, 2, ( Dimensions.a + 1 ) * 2, Dimensions.b ) );
         }
@@ -721,26 +721,26 @@ public class Solitaire
         State.CardCounts[player]++;
         if ( State.IsDebugMode )
         {
-            p[player] += State.BoardController.ColumnCount;
+            Points[player] += State.BoardController.ColumnCount;
             return;
         }
         // The Hint and Redo bonuses apply only when the pile is d.
         if ( pile.Equals( d ) )
         {
             if ( HasOption( GameOption.Hint ) )
-                p[player] += State.BoardController.Padding;
+                Points[player] += State.BoardController.Padding;
 
             if (
                 HasOption( GameOption.Redo ) &&
-                e.Count >= o.a - ( n.Length << 1 )
+                Played.Count >= o.a - ( Seats.Length << 1 )
             ) {
-                p[player] += State.BoardController.MaxHeight;
+                Points[player] += State.BoardController.MaxHeight;
                 State.TripleCounts[player]++;
             }
         }
         if ( HasOption( GameOption.Sound ) && pile.O( 4, o.c ) )
         {
-            p[player] += State.BoardController.MaxLength;
+            Points[player] += State.BoardController.MaxLength;
             // The last player to take the o.c card of suit 4 under Sound; PaintBoard draws that
             // card over this player's stack.
             State.AceColumn = player;
@@ -749,7 +749,7 @@ public class Solitaire
         {
             int count = pile.Q( 4 );
             // Each suit-4 card in the pile adds MinLength once.
-            p[player] += count * State.BoardController.MinLength;
+            Points[player] += count * State.BoardController.MinLength;
             State.PairCounts[player] += count;
         }
         if ( HasOption( GameOption.Tooltip ) )
@@ -758,7 +758,7 @@ public class Solitaire
             {
                 if ( pile.O( suit, o.d ) )
                 {
-                    p[player] += State.BoardController.Step;
+                    Points[player] += State.BoardController.Step;
                     State.StraightCounts[player]++;
                 }
             }
@@ -769,7 +769,7 @@ public class Solitaire
             {
                 if ( pile.O( suit, o.e ) )
                 {
-                    p[player] += State.BoardController.Step;
+                    Points[player] += State.BoardController.Step;
                     State.FlushCounts[player]++;
                 }
             }
@@ -795,7 +795,7 @@ public class Solitaire
         Rectangle cell = Dimensions.ScoreSheet;
         // With Dimensions.ScoreSheet 484 wide, as OnParentChanged sets it, and three players: (484 - 35) /
         // 3 = 149.
-        int columnWidth = ( cell.Width - x ) / this.n.Length;
+        int columnWidth = ( cell.Width - x ) / this.Seats.Length;
 
         cell.Size = new Size( columnWidth, Metrics.i.Height + 2 );
 
@@ -805,11 +805,11 @@ public class Solitaire
                 Card.ColorOf( Card.Part.Border )
             );
 
-            for ( int player = 0; player < this.n.Length; player++ )
+            for ( int player = 0; player < this.Seats.Length; player++ )
             {
                 graphics.DrawLine( pen, x, y, x, Dimensions.ScoreSheet.Bottom - 45 );
                 cell.Location = new Point( x, y );
-                painter.DrawText( this.n[player].ShortName, Card.ColorOf( Card.Part.Text ), Metrics.i, cell );
+                painter.DrawText( this.Seats[player].ShortName, Card.ColorOf( Card.Part.Text ), Metrics.i, cell );
                 x += columnWidth;
             }
             y += cell.Height + 3;
@@ -842,10 +842,10 @@ public class Solitaire
             // Under AutoFinish every score is booked negated. DrawScoreRows shows absolute values,
             // and DrawTotals picks the colour from the sign.
             int sign = HasOption( GameOption.AutoFinish ) ? -1 : 1;
-            for ( int player = 0; player < this.n.Length; player++ )
+            for ( int player = 0; player < this.Seats.Length; player++ )
                 State.BoardController.ApplyOffset(
-                      sign * this.p[player],
-                    ref this.l[player]
+                      sign * this.Points[player],
+                    ref this.ScoreRows[player]
                 );
 
             State.BoardController.Advance();
@@ -861,9 +861,9 @@ public class Solitaire
 
     protected override void SelectAutoSource()
     {
-        int suit = base.F_( h, true );
-        Pile hand = i[h];
-        // v.A stays 0 unless h holds at least two cards of the suit and the X card of it ranks
+        int suit = base.SuitByLength( Chooser, true );
+        Pile hand = i[Chooser];
+        // v.A stays 0 unless Chooser holds at least two cards of the suit and the X card of it ranks
         // above half of o.b. Example: o.b = 8 needs rank 5 or more.
         v.A =
             ( hand.Q( suit ) < 2 || hand.X( suit ).O < ( o.b >> 1 ) + 1 )
@@ -876,14 +876,14 @@ public class Solitaire
     {
         UpdateStatusText();
 
-        // An empty f counts as Ready and leaves the status box where it is.
-        if ( this.f.Count == 0 )
+        // An empty Talon counts as Ready and leaves the status box where it is.
+        if ( this.Talon.Count == 0 )
         {
-            this.t = GameWindow.GamePhase.Ready;
+            this.Phase = GameWindow.GamePhase.Ready;
         }
         else
         {
-            this.t = GameWindow.GamePhase.Playing;
+            this.Phase = GameWindow.GamePhase.Playing;
             this.PlaceStatusBox();
         }
 
@@ -902,9 +902,9 @@ public class Solitaire
             DealEngine.C( ranks, suits ),
             ref ordered
         );
-        Hashtable first = State.Engine.A( q, 0 );
+        Hashtable first = State.Engine.A( Declarer, 0 );
         Hashtable second =
-            State.Engine.A( q, q == 1 ? 2 : 1 );
+            State.Engine.A( Declarer, Declarer == 1 ? 2 : 1 );
 
         // Walks ordered from the front, dropping each suit that either of the two tables holds at
         // least minimum of, and stops at the first suit neither does. The last suit is never
@@ -925,7 +925,7 @@ public class Solitaire
         Card best = null;
         int bestCount = 0;
         int bestWeight = 0;
-        ArrayList suits = CardGameBase.K( State.Engine.a );
+        ArrayList suits = CardGameBase.K( State.Engine.SuitCount );
         // Both removals match by value. A suit that is absent from the list is ignored.
         suits.Remove( excluded );
         suits.Remove( v.A );
@@ -937,7 +937,7 @@ public class Solitaire
 
             if ( count != 0 )
             {
-                Card candidate = base.M_( ref hand, suit,
+                Card candidate = base.LowestOrHighest( ref hand, suit,
                     !State.CanFinish
                 );
                 // bestCount == 0 is checked first so best.O is never read while best is still
@@ -1000,7 +1000,7 @@ public class Solitaire
             ArrayList own = CollectRanks( suit, g );
             ArrayList declarer =
                 ( skipDeclarer ) ? new ArrayList()
-                                 : CollectRanks( suit, q );
+                                 : CollectRanks( suit, Declarer );
             ArrayList third =
                 ( skipOther ) ? new ArrayList()
                               : CollectRanks( suit, other );
@@ -1028,7 +1028,7 @@ public class Solitaire
     {
         Card best = null;
         ArrayList suits =
-            CardGameBase.K( State.Engine.a );
+            CardGameBase.K( State.Engine.SuitCount );
 
         suits.Remove( excluded );
         suits.Remove( v.A );
@@ -1051,7 +1051,7 @@ public class Solitaire
                          suit,
                          third,
                      out clear,
-                         i[q].P( suit ) == null,
+                         i[Declarer].P( suit ) == null,
                          i[third].P( suit ) == null
                 ) ) {
                     // A suit that passes both comparisons is returned at once.
@@ -1097,18 +1097,18 @@ public class Solitaire
     private void DrawForCurrentPlayer()
     {
         Pile hand = i[g];
-        // Takes the last card of m. g moves on only while v.b is false.
-        hand.MoveIn( ref m, m.Count - 1, g == 0 );
+        // Takes the last card of Stock. g moves on only while v.b is false.
+        hand.MoveIn( ref Stock, Stock.Count - 1, g == 0 );
 
         if ( !v.b )
-        if ( ( g = g + 1 ) == n.Length ) g = 0;
+        if ( ( g = g + 1 ) == Seats.Length ) g = 0;
     }
 
     private int ThirdPlayer {
         get
         {
             ArrayList players = PlayerIndices;
-            players.Remove( q );
+            players.Remove( Declarer );
             players.Remove( g );
             return (int) players[0];
         }
@@ -1118,14 +1118,14 @@ public class Solitaire
     {
         Invalidate(
           new Rectangle(
-              f.Location( 0 ),
+              Talon.Location( 0 ),
               new Size( Dimensions.a + 2 << 1,
                         Dimensions.b
               )
           )
         );
 
-        Hashtable ranks = DealEngine.A( i[q] );
+        Hashtable ranks = DealEngine.A( i[Declarer] );
 
         // Cards the options score are taken out of the list so DiscardOne never lays them aside:
         // o.c of suit 4 under Sound, all of suit 4 under Shuffle, every v.A card once a selection
@@ -1150,7 +1150,7 @@ public class Solitaire
         RemoveRank( GameOption.Tooltip, o.d, ref ranks );
         RemoveRank( GameOption.Undo, o.e, ref ranks );
 
-        // Fewer than two ranks are left to discard. Without T_, the lists are rebuilt from the
+        // Fewer than two ranks are left to discard. Without HumanDeclares, the lists are rebuilt from the
         // full hand so that both DiscardOne calls still find a rank.
         if (
             ( (ArrayList) ranks[ 1 ] ).Count +
@@ -1161,21 +1161,21 @@ public class Solitaire
 
             this.v.C = false;
 
-            if ( !T_ )
+            if ( !HumanDeclares )
             {
-                w = n[q].ShortName + W( 10 );
-                ranks = DealEngine.A( i[q] );
+                MessageText = Seats[Declarer].ShortName + W( 10 );
+                ranks = DealEngine.A( i[Declarer] );
                 DiscardOne( ref ranks );
                 DiscardOne( ref ranks );
                 return;
             }
 
-            w = W( 11 );
+            MessageText = W( 11 );
         }
         else
-        if ( !T_ )
+        if ( !HumanDeclares )
         {
-            // The two discards sit in finally so they still happen when base.S throws. The inner
+            // The two discards sit in finally so they still happen when base.KeepAces throws. The inner
             // catch then drops the exception.
             try
             {
@@ -1185,7 +1185,7 @@ public class Solitaire
                         State.IsDebugMode &&
                       !State.CanFinish
                     )
-                        base.S( ref ranks );
+                        base.KeepAces( ref ranks );
                 }
                 catch { }
             }
@@ -1207,7 +1207,7 @@ public class Solitaire
     }
     private bool TryOption( GameOption option, int suit, int rank, bool lead )
     {
-        return HasOption( option ) && base.M_( suit, rank,
+        return HasOption( option ) && base.TryPlay( suit, rank,
                    lead, ref State.Engine
         );
     }
@@ -1265,15 +1265,15 @@ public class Solitaire
 
     private void ShowBanner()
     {
-        this.t = GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started;
+        this.Phase = GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started;
 
         // 496 - width >> 1 is (496 - width) / 2, centring the banner across 496 pixels.
         int width = 4 * Dimensions.a - 14;
 
-        X(
+        OpenBanner(
             new Point(
                 496 - width >> 1,
-                k.Top - Dimensions.b >> 1
+                MessageLabel.Top - Dimensions.b >> 1
             ),
             new Size( width, Dimensions.b ),
             Card.ColorOf( Card.Part.Border ),
@@ -1312,11 +1312,11 @@ public class Solitaire
         try
         {
             base.OnPaint( args );
-            u( args );
+            PaintTable( args );
 
             // Draws only while CardGameBase.a is null (PlaceStatusBox sets it in debug mode) and
             // the phase is past Ready. Any painting exception is dropped.
-            if ( CardGameBase.a == null && t > GameWindow.GamePhase.Ready )
+            if ( CardGameBase.a == null && Phase > GameWindow.GamePhase.Ready )
             {
 
             string text = GameState.StatusText;
@@ -1374,31 +1374,31 @@ public class Solitaire
         base.OnParentChanged( args );
         if ( this.Parent != null )
         {
-            this.k.Location = new Point(
+            this.MessageLabel.Location = new Point(
                 0,
-                this.Height - Dimensions.b - 2 - this.k.Height
+                this.Height - Dimensions.b - 2 - this.MessageLabel.Height
             );
             this.v.a = new Point(
                 463,
                 336
             );
 
-            // j[0] is the left side anchor and j[1] the right one at the same Y. PlaceStatusBox
+            // Anchors[0] is the left side anchor and Anchors[1] the right one at the same Y. PlaceStatusBox
             // reads both.
-            this.j.Add(
+            this.Anchors.Add(
                 new Point(
                     2,
-                    ( this.Height - this.k.Height >> 1 ) + 2
+                    ( this.Height - this.MessageLabel.Height >> 1 ) + 2
                 )
             );
-            this.j.Add(
+            this.Anchors.Add(
                 new Point(
                     496 - Dimensions.a - 2,
-                    ((Point) j[0]).Y
+                    ((Point) Anchors[0]).Y
                 )
             );
 
-            this.f.FullCount = 2;
+            this.Talon.FullCount = 2;
             Dimensions.ScoreSheet = new Rectangle( 6, 6, 484, 358 );
         }
     }
@@ -1417,20 +1417,20 @@ public class Solitaire
         }
         State.Engine = new DealEngine();
         State.Engine.X( ref d );
-        State.Engine.W( ref this.i, ref this.n );
+        State.Engine.W( ref this.i, ref this.Seats );
 
-        this.t = GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started;
-        q = h;
+        this.Phase = GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started;
+        Declarer = Chooser;
 
         PuzzleBoard board = (PuzzleBoard) State.BoardController;
         int top;
 
-        // With T_ set, the bid is left to the board panels and nothing is chosen here.
-        if ( T_ )
+        // With HumanDeclares set, the bid is left to the board panels and nothing is chosen here.
+        if ( HumanDeclares )
         {
             board.BuildButtons();
 
-            top = this.k.Top - 120;
+            top = this.MessageLabel.Top - 120;
             board.TopPanel.Location = new Point( 128, top );
             board.BottomPanel.Location = new Point(
                 board.TopPanel.Location.X + 120,
@@ -1449,7 +1449,7 @@ public class Solitaire
         if ( evaluated-- != 0 )
             bid = evaluated;
 
-        board.ToggleBit( q, bid );
+        board.ToggleBit( Declarer, bid );
         board.UpdateSelection();
         this.BeginPlay();
     }
@@ -1477,7 +1477,7 @@ public class Solitaire
 
         base.UpdateOrRecycle();
 
-        State.Engine.V( q, ref f );
+        State.Engine.V( Declarer, ref Talon );
     }
 
     /// <summary>
@@ -1494,12 +1494,12 @@ public class Solitaire
         total = 0;
         // Columns fill from the right, last player first, starting at 496 - columnWidth - 15.
         int x = 496 - columnWidth - 15;
-        for ( int player = this.n.Length - 1; player >= 0; player-- )
+        for ( int player = this.Seats.Length - 1; player >= 0; player-- )
         {
             cell.Location = new Point( x, top );
             total = 0;
             for ( int row = 0; row < rows; row++ )
-                total = total + base.K_( player, row );
+                total = total + base.BookedScore( player, row );
 
             painter.DrawText(
                 Math.Abs( total ).ToString(),
@@ -1520,8 +1520,8 @@ public class Solitaire
     {
         int result = 0;
 
-        // Below 50 in n[h].Strength the result stays 0, so InitializeGame keeps ChooseBid's value.
-        if ( this.n[h].Strength >= 50 )
+        // Below 50 in Seats[Chooser].Strength the result stays 0, so InitializeGame keeps ChooseBid's value.
+        if ( this.Seats[Chooser].Strength >= 50 )
         {
             Pile combined = new Pile();
             combined.E( new Point(
@@ -1532,13 +1532,13 @@ public class Solitaire
               0,
               0
             );
-            // Works on copies, so neither i[h] nor f is changed by the evaluation.
-            foreach ( Card held in i[h] )
+            // Works on copies, so neither i[Chooser] nor Talon is changed by the evaluation.
+            foreach ( Card held in i[Chooser] )
                 ((ArrayList) combined).Add(
                     new Card( held.P, held.O )
                 );
 
-            foreach ( Card talonCard in f )
+            foreach ( Card talonCard in Talon )
             {
                 bool found = false;
                 Card copy = new Card( talonCard.P, talonCard.O );
@@ -1569,7 +1569,7 @@ public class Solitaire
             }
             int[] own = CountSuits( combined ), first = CountSuits( this.i[0] );
 
-            int other = h == 1 ? 2 : 1;
+            int other = Chooser == 1 ? 2 : 1;
             int[] second = CountSuits( this.i[other] );
             bool qualifies = true;
             int index;
@@ -1593,13 +1593,13 @@ public class Solitaire
                     break;
                 }
             }
-            if ( qualifies && board.IsSet( h, 10 ) ) return 11;
+            if ( qualifies && board.IsSet( Chooser, 10 ) ) return 11;
 
-            // Only the lowest level from 7 to 9 that is set for h is tried; the break below ends
+            // Only the lowest level from 7 to 9 that is set for Chooser is tried; the break below ends
             // the search after it whether or not a bid was returned.
             for ( int level = 7; level < 10; level++ )
             {
-                if ( board.IsSet( h, level ) )
+                if ( board.IsSet( Chooser, level ) )
                 {
                     // Exceptions in the suit scan are dropped, and the level search then stops.
                     try
@@ -1640,7 +1640,7 @@ public class Solitaire
                             }
                             // Level 10 needs strength above 8; otherwise 7 or more bids one above
                             // the level.
-                            if ( board.IsSet( h, 10 ) && strength > 8 ) return 11;
+                            if ( board.IsSet( Chooser, 10 ) && strength > 8 ) return 11;
                             if ( strength >= 7 ) return level + 1;
                         }
                     }
@@ -1668,9 +1668,9 @@ public class Solitaire
             }
             if ( qualifies )
             {
-                if ( board.IsSet( h, 6 ) ) return 7;
+                if ( board.IsSet( Chooser, 6 ) ) return 7;
                 for ( index = 0; index < 6; index++ )
-                    if ( board.IsSet( h, index ) ) return index + 1;
+                    if ( board.IsSet( Chooser, index ) ) return index + 1;
             }
             else if ( index == 3 )
             {
@@ -1680,9 +1680,9 @@ public class Solitaire
                     ( second[3] / Math.Max( second[7], 1 ) ) > ratio ||
                     own[7] <= 2
                 ) {
-                    if ( board.IsSet( h, 1 ) ) return 2;
+                    if ( board.IsSet( Chooser, 1 ) ) return 2;
                 }
-                if ( board.IsSet( h, 5 ) ) return 6;
+                if ( board.IsSet( Chooser, 5 ) ) return 6;
             }
         }
         return result;
@@ -1722,14 +1722,14 @@ public class Solitaire
             ),
             1, 0, 0
         );
-        int sideTop = ( this.Height - this.k.Height >> 1 ) - Dimensions.b;
+        int sideTop = ( this.Height - this.MessageLabel.Height >> 1 ) - Dimensions.b;
 
         i[1].E(
                 new Point( 2, sideTop ),
                 1, 0, 0
         );
 
-        i[ n.Length - 1 ].E(
+        i[ Seats.Length - 1 ].E(
                 new Point(
                     496 - Dimensions.a - 2,
                     sideTop
@@ -1771,19 +1771,19 @@ public class Solitaire
 
     private bool TakeFromStock()
     {
-        int stock = this.m.Count;
-        int talon = this.f.Count;
+        int stock = this.Stock.Count;
+        int talon = this.Talon.Count;
         // A talon of one always takes the last stock card. Otherwise this needs v.b, a talon other
-        // than 2, at most 26 stock cards and m.Countdown below 9.
+        // than 2, at most 26 stock cards and Stock.Countdown below 9.
         if ( talon == 1 ||
              (
                 this.v.b &&
                 talon != 2 &&
                 stock      <= 26  &&
-                this.m.Countdown   <   9
+                this.Stock.Countdown   <   9
              )
         ) {
-            f.MoveIn( ref m, stock - 1, false );
+            Talon.MoveIn( ref Stock, stock - 1, false );
             return true;
         }
         return false;
@@ -1816,26 +1816,26 @@ public class Solitaire
         {
             try
             {
-            // Runs only for h at seat 0 or 2, on h's own turn, with an even hand size.
+            // Runs only for Chooser at seat 0 or 2, on Chooser's own turn, with an even hand size.
             if (
-              h != 1 &&
-              g == h &&
+              Chooser != 1 &&
+              g == Chooser &&
               i[g].Count % 2 == 0
             ) {
-                // The board is evaluated only while m.Count equals o.a.
-                if ( this.m.Count == o.a )
+                // The board is evaluated only while Stock.Count equals o.a.
+                if ( this.Stock.Count == o.a )
                 {
                     State.HintActive = true;
                     State.HintApplied = false;
                     State.CurrentBoard = (PuzzleBoard) State.BoardController;
 
                     if (
-                      !State.CurrentBoard.EvaluateState( h ) &&
-                            h == 2
+                      !State.CurrentBoard.EvaluateState( Chooser ) &&
+                            Chooser == 2
                     ) {
                             State.CurrentBoard.CheckBlocked();
                     }
-                    else if ( h == 0 )
+                    else if ( Chooser == 0 )
                     {
                         State.HintActive = false;
                         int lowCount = 0;
@@ -1875,7 +1875,7 @@ public class Solitaire
                     State.HintActive ||
                     State.HintApplied
                 ) {
-                    base.A( State.CurrentBoard.IsBlocked );
+                    base.ShowExpectedContract( State.CurrentBoard.IsBlocked );
                 }
             }
 
@@ -1942,7 +1942,7 @@ public class Solitaire
             lead &&
             candidates.Count != 0
         ) {
-            C( i[g].P( (int) candidates[0] ), ref i[g] );
+            PlayCard( i[g].P( (int) candidates[0] ), ref i[g] );
             this.MarkVoidSuits();
             return;
         }
@@ -1953,7 +1953,7 @@ public class Solitaire
                 !candidates.Contains( suit )
                 || lead
             ) {
-                card = base.M_( ref i[g], suit,
+                card = base.LowestOrHighest( ref i[g], suit,
                     !lead || State.CanFinish
                 );
 
@@ -1962,7 +1962,7 @@ public class Solitaire
                     rank = card.O;
                     if ( lead )
                     {
-                        // When leading, Engine.S is asked about one rank above the M_ card if
+                        // When leading, Engine.S is asked about one rank above the LowestOrHighest card if
                         // CanFinish is set, and one below otherwise.
                         if ( State.CanFinish )
                             rank++;
@@ -1974,14 +1974,14 @@ public class Solitaire
                                   !State.CanFinish
                             )
                         ) {
-                            C( i[g].X( suit, rank ), ref i[g] );
+                            PlayCard( i[g].X( suit, rank ), ref i[g] );
                             this.MarkVoidSuits();
                             return;
                         }
                     }
                     else
                     {
-                        if ( base.M_( suit, rank,
+                        if ( base.TryPlay( suit, rank,
                              lead,
                              ref State.Engine
                         )
@@ -2009,7 +2009,7 @@ public class Solitaire
             catch{}
             if ( card != null )
             {
-                C( card, ref hand );
+                PlayCard( card, ref hand );
                 return;
             }
         }
@@ -2028,12 +2028,12 @@ public class Solitaire
         if (
           HasOption( GameOption.AutoFinish ) &&
           HasOption( GameOption.Shuffle ) &&
-          !e.O( 4, o.c ) &&
+          !Played.O( 4, o.c ) &&
           !hand.O( 4, o.c ) &&
           !i[0].O( 4, o.c )
         ) {
             ArrayList others =
-                CardGameBase.K( this.n.Length - 1 );
+                CardGameBase.K( this.Seats.Length - 1 );
             others.Remove( g );
             int holder = (int) others[0];
             if ( !i[holder].O( 4, o.c ) )
@@ -2050,7 +2050,7 @@ public class Solitaire
                     int humanRank = i[0].P( suit ).O;
                     if ( humanRank >= ownRank )
                     {
-                        C( hand.X( suit, ownRank ), ref hand );
+                        PlayCard( hand.X( suit, ownRank ), ref hand );
                         return;
                     }
                 }
@@ -2066,18 +2066,18 @@ public class Solitaire
                 current.P != hand[chosen].P
             ) {
                 int position = hand.IndexOf(
-                       base.M_(
+                       base.LowestOrHighest(
                            ref   hand,
                                  current.P,
                                  HasOption( GameOption.AutoFinish )
                               || State.CanFinish
                 ) );
 
-                // The suit is complete when e and hand together hold all o.b of its cards. Suit
+                // The suit is complete when Played and hand together hold all o.b of its cards. Suit
                 // v.A never counts as complete.
                 bool complete = (
                     current.P != v.A &&
-                    e.Q( current.P ) + hand.Q( current.P ) == o.b
+                    Played.Q( current.P ) + hand.Q( current.P ) == o.b
                 );
 
                 if ( !HasOption( GameOption.AutoFinish ) )
@@ -2100,7 +2100,7 @@ public class Solitaire
 
                         for ( int rank = 1; rank < current.O; rank++ )
                         {
-                            if ( !e.O( current.P, rank ) )
+                            if ( !Played.O( current.P, rank ) )
                             {
                                 open = true;
                                 break;
@@ -2111,7 +2111,7 @@ public class Solitaire
                     {
                         for ( int rank = o.b; rank > current.O; rank-- )
                         {
-                            if ( !e.O( current.P, rank ) )
+                            if ( !Played.O( current.P, rank ) )
                             {
                                 open = true;
                                 break;
@@ -2128,7 +2128,7 @@ public class Solitaire
         }
 
         Card lead = hand[chosen];
-        ArrayList players = CardGameBase.K( this.n.Length - 1 );
+        ArrayList players = CardGameBase.K( this.Seats.Length - 1 );
         players.Remove( g );
         // Seat 0 is always checked first by IsHighest.
         players.Insert( 0, 0 );
@@ -2156,7 +2156,7 @@ public class Solitaire
                 }
             }
         }
-        C( lead, ref hand );
+        PlayCard( lead, ref hand );
         MarkVoidSuits();
     }
 
@@ -2197,11 +2197,11 @@ public class Solitaire
     /// </summary>
     private int ChooseBid()
     {
-        Hashtable ranks = (Hashtable) State.Engine.A( q, q ).Clone();
+        Hashtable ranks = (Hashtable) State.Engine.A( Declarer, Declarer ).Clone();
         ArrayList suitRanks;
-        foreach ( Card card in f )
+        foreach ( Card card in Talon )
         {
-            if ( base.B( 101 ) <= this.n[q].Strength )
+            if ( base.RandomNumber( 101 ) <= this.Seats[Declarer].Strength )
             {
                 suitRanks = (ArrayList) ranks[card.P];
                 suitRanks.Add( card.O );
@@ -2235,10 +2235,10 @@ public class Solitaire
         int bid = 6;
         if ( weak )
         {
-            if ( board.IsSet( q, bid ) )
+            if ( board.IsSet( Declarer, bid ) )
                 return bid;
             bid--;
-            bid = board.PickRandomValue( q, bid );
+            bid = board.PickRandomValue( Declarer, bid );
             if ( bid != 11 )
                 return bid;
         }
@@ -2247,19 +2247,19 @@ public class Solitaire
         int total = DealEngine.B( DealEngine.H( ranks, suits ), ref ordered );
         bool strong =
             DealEngine.D( ranks, 0, o.b, suits ) +
-            DealEngine.E( ranks, 0, o.d, o.c, suits ) > MaxRedeals;
+            DealEngine.E( ranks, 0, o.d, o.c, suits ) > SeatCount;
 
-        // MaxRedeals (3) is the threshold for both sums.
-        if ( total > MaxRedeals )
+        // SeatCount (3) is the threshold for both sums.
+        if ( total > SeatCount )
         {
             if ( strong )
             {
                 bid = 10;
-                if ( board.IsSet( q, bid ) && ordered.Contains( 4 ) && DealEngine.E( ranks, 4 ) > 21 )
+                if ( board.IsSet( Declarer, bid ) && ordered.Contains( 4 ) && DealEngine.E( ranks, 4 ) > 21 )
                     return bid;
 
                 bid = 6;
-                if ( board.FindNextValid( q, ref bid ) )
+                if ( board.FindNextValid( Declarer, ref bid ) )
                 {
                     ChooseTrump( ranks, ordered, total );
                     return bid;
@@ -2267,7 +2267,7 @@ public class Solitaire
             }
         }
 
-        bid = board.PickRandomValue( q, 10 );
+        bid = board.PickRandomValue( Declarer, 10 );
         // Only bids 7 to 9 choose between v.A = 0 and ChooseTrump.
         if ( bid > 6 && bid < 10 )
         {
@@ -2291,7 +2291,7 @@ public class Solitaire
     {
         bool keepHigh = HasOption( GameOption.AutoFinish ) || State.CanFinish;
         ArrayList suits = DealEngine.J( ranks, 4 );
-        Pile hand = i[q];
+        Pile hand = i[Declarer];
         int chosen = (int) suits[0];
         int chosenWeight = 0;
         int weight = 0;
@@ -2330,41 +2330,41 @@ public class Solitaire
             removeAt = chosenRanks.Count - 1;
         chosenWeight = (int) chosenRanks[removeAt];
         chosenRanks.RemoveAt( removeAt );
-        base.K_( hand.X( chosen, chosenWeight ), new MoveRequest( false ) );
+        base.LayAside( hand.X( chosen, chosenWeight ), new MoveRequest( false ) );
     }
 
     protected override bool IsPickUpAllowed( Card card )
     {
         // Checks only while v.C is set. The refusal applies either way; the message is set only
-        // with T_.
+        // with HumanDeclares.
         if ( v.C )
         {
             int rank = card.O;
             string prefix = W( 14 );
             if ( HasOption( GameOption.Undo ) && rank == o.e )
             {
-                if ( T_ )
-                    w = prefix + W( 1 );
+                if ( HumanDeclares )
+                    MessageText = prefix + W( 1 );
                 return false;
             }
             if ( HasOption( GameOption.Tooltip ) && rank == o.d )
             {
-                if ( T_ )
-                    w = prefix + W( 2 );
+                if ( HumanDeclares )
+                    MessageText = prefix + W( 2 );
                 return false;
             }
             if ( card.P == 4 )
             {
                 if ( HasOption( GameOption.Sound ) && rank == o.c )
                 {
-                    if ( T_ )
-                        w = prefix + W( 0 );
+                    if ( HumanDeclares )
+                        MessageText = prefix + W( 0 );
                     return false;
                 }
                 if ( HasOption( GameOption.Shuffle ) )
                 {
-                    if ( T_ )
-                        w = prefix + State.BoardController.Prefix;
+                    if ( HumanDeclares )
+                        MessageText = prefix + State.BoardController.Prefix;
                     return false;
                 }
             }
@@ -2379,10 +2379,10 @@ public class Solitaire
     {
         Card choice = null;
         int next = NextPlayer( g );
-        if ( g == q )
+        if ( g == Declarer )
         {
             ArrayList opponents = PlayerIndices;
-            opponents.Remove( q );
+            opponents.Remove( Declarer );
             bool topTrump = true;
             int voidCount = 0;
             if ( hand.Q( v.A ) > 0 )
@@ -2447,11 +2447,11 @@ public class Solitaire
         }
         else
         {
-            if ( q == 0 )
+            if ( Declarer == 0 )
             {
-                // With q at seat 0 and g at seat 2, next would be q itself, so seat 1 is used
+                // With Declarer at seat 0 and g at seat 2, next would be Declarer itself, so seat 1 is used
                 // instead.
-                if ( next == q )
+                if ( next == Declarer )
                     next = 1;
                 for ( int suit = 1; suit < 5; suit++ )
                 {
@@ -2461,9 +2461,9 @@ public class Solitaire
                         if ( count != 0 )
                         {
                             choice = hand.P( suit );
-                            Card declarerLow = i[q].P( suit );
+                            Card declarerLow = i[Declarer].P( suit );
                             Card partnerTrump = i[next].P( v.A );
-                            Card declarerTrump = i[q].X( v.A );
+                            Card declarerTrump = i[Declarer].X( v.A );
                             if (
                                 partnerTrump != null &&
                                 i[next].Q( suit ) == 0 &&
@@ -2482,14 +2482,14 @@ public class Solitaire
             if ( hand.Q( v.A ) > 0 )
             {
                 Card trump = hand.X( v.A );
-                if ( i[q].Q( v.A ) != 0 && i[q].X( v.A ).O < trump.O )
+                if ( i[Declarer].Q( v.A ) != 0 && i[Declarer].X( v.A ).O < trump.O )
                     return trump;
             }
 
             int third = ThirdPlayer;
             for ( int suit = 1; suit < 5 && choice == null; suit++ )
             {
-                if ( i[q].Q( suit ) >= 1 )
+                if ( i[Declarer].Q( suit ) >= 1 )
                 {
                     if (
                         hand.O( suit, 7 ) && ( i[third].O( suit, 6 ) && i[third].Q( suit ) > 1 || hand.O( suit, 6 ) ) ||
@@ -2516,7 +2516,7 @@ public class Solitaire
                 if ( candidate != null )
                 {
                     Card thirdHigh = i[third].X( suit );
-                    Card declarerHigh = i[q].X( suit );
+                    Card declarerHigh = i[Declarer].X( suit );
                     int thirdTrumps = i[third].Q( v.A );
                     if ( declarerHigh == null )
                     {
@@ -2528,9 +2528,9 @@ public class Solitaire
                         if ( thirdTrumps == 0 )
                             choice = NextHigher( suit, declarerHigh.O );
                     }
-                    else if ( q == ( g == 2 ? 0 : g + 1 ) )
+                    else if ( Declarer == ( g == 2 ? 0 : g + 1 ) )
                     {
-                        Card declarerLow = i[q].P( suit );
+                        Card declarerLow = i[Declarer].P( suit );
                         Card thirdLow = i[third].P( suit );
                         if (
                             declarerHigh.O < thirdHigh.O &&
@@ -2574,20 +2574,20 @@ public class Solitaire
     {
         get
         {
-            // True when q sits just before g: 2 before 0, 0 before 1, 1 before 2.
+            // True when Declarer sits just before g: 2 before 0, 0 before 1, 1 before 2.
             switch ( g )
             {
             case 0:
-                return q == 2;
+                return Declarer == 2;
             case 1:
-                return q == 0;
+                return Declarer == 0;
             default:
-                return q == 1;
+                return Declarer == 1;
             }
         }
     }
 
-    protected override int FanOutCount
+    protected override int TrickSize
     {
         get { return 3; }
     }
@@ -2597,7 +2597,7 @@ public class Solitaire
         get
         {
             // Needs two cards in d. Example: suit 2 rank 3, then suit 2 rank 5, makes secondWins
-            // true. The result is flipped unless q sits just before g.
+            // true. The result is flipped unless Declarer sits just before g.
             Card first = d[0];
             Card second = d[1];
             bool secondWins =
@@ -2609,7 +2609,7 @@ public class Solitaire
         }
     }
 
-    protected override int MaxRedeals
+    protected override int SeatCount
     {
         get { return 3; }
     }
@@ -2618,7 +2618,7 @@ public class Solitaire
     {
         if ( State.IsDebugMode )
         {
-            if ( T_ )
+            if ( HumanDeclares )
             {
                 ShowBanner();
                 return;
@@ -2627,13 +2627,13 @@ public class Solitaire
             GameState.StatusText = State.CanFinish ? W( 12 ) : "";
         }
         PlaceStatusBox();
-        t = GameWindow.GamePhase.Playing;
+        Phase = GameWindow.GamePhase.Playing;
         GameWindow.DisplayManager.Repaint();
     }
 
     private void RedealHands()
     {
-        State.Engine.W( ref i, ref n );
+        State.Engine.W( ref i, ref Seats );
         base.InitializeGame();
         GameWindow.DisplayManager.Repaint();
     }
@@ -2650,9 +2650,9 @@ public class Solitaire
 
     private int NextPlayer( int player )
     {
-        // Wraps at MaxRedeals (3): 2 goes to 0.
+        // Wraps at SeatCount (3): 2 goes to 0.
         int next = player + 1;
-        if ( next != MaxRedeals )
+        if ( next != SeatCount )
             return next;
         return 0;
     }

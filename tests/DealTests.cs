@@ -18,12 +18,12 @@ public class DealTests
             table.Deal();
             Solitaire game = table.Game;
             Hashtable seen = new Hashtable();
-            foreach ( Pile pile in new Pile[] { game.i[0], game.i[1], game.i[2], game.f } )
+            foreach ( Pile pile in new Pile[] { game.i[0], game.i[1], game.i[2], game.Talon } )
                 foreach ( Card card in pile )
                     seen[card.P * 10 + card.O] = card;
             Assert.Equal( 32, seen.Count );
             Assert.Equal( new int[] { 10, 10, 10, 2 },
-                new int[] { game.i[0].Count, game.i[1].Count, game.i[2].Count, game.f.Count } );
+                new int[] { game.i[0].Count, game.i[1].Count, game.i[2].Count, game.Talon.Count } );
             for ( int index = 0; index < 10; index++ )
             {
                 Assert.True( game.i[0][index].FaceUp );

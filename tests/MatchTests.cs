@@ -20,7 +20,7 @@ public class MatchTests
             {
                 if ( deal > 0 )
                     Assert.True( table.Game.NewDeal() );
-                Assert.Equal( deal % 3, table.Game.h );
+                Assert.Equal( deal % 3, table.Game.Chooser );
                 table.PlayDeal();
             }
             Assert.False( table.Game.NewDeal() );
@@ -30,7 +30,7 @@ public class MatchTests
             for ( int flip = 0; flip < 2; flip++ )
             {
                 int total = 0;
-                foreach ( int score in table.Game.l[0] )
+                foreach ( int score in table.Game.ScoreRows[0] )
                     total += score;
                 using ( Bitmap sheet = table.Window.RenderScores() )
                 {
@@ -38,7 +38,7 @@ public class MatchTests
                     Assert.Equal( total > 0, ScoreTests.Has( sheet, result, ScoreTests.Khaki ) );
                     Assert.Equal( total <= 0, ScoreTests.Has( sheet, result, ScoreTests.Salmon ) );
                 }
-                table.Game.l[0][0] = (int) table.Game.l[0][0] - total + ( total > 0 ? 0 : 1 );
+                table.Game.ScoreRows[0][0] = (int) table.Game.ScoreRows[0][0] - total + ( total > 0 ? 0 : 1 );
             }
         }
     }

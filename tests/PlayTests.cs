@@ -21,25 +21,25 @@ public class PlayTests
             table.PlayDeal();
             Assert.True( game.NewDeal() );
             table.Deal();
-            Assert.Equal( 1, game.q );
+            Assert.Equal( 1, game.Declarer );
             Assert.Null( table.Panels );
             int closed = 0;
             for ( int value = 0; value < 11; value++ )
                 if ( !table.Board.IsSet( 1, value ) ) closed++;
             Assert.Equal( 1, closed );
-            Assert.Equal( GameWindow.GamePhase.Playing, game.t );
+            Assert.Equal( GameWindow.GamePhase.Playing, game.Phase );
 
             game.Step();
             game.Step();
-            Assert.True( game.f[0].FaceUp && game.f[1].FaceUp );
+            Assert.True( game.Talon[0].FaceUp && game.Talon[1].FaceUp );
             game.Step();
             Assert.Equal( 10, game.i[1].Count );
-            Assert.Equal( 2, game.f.Count );
-            Assert.False( game.f[0].FaceUp || game.f[1].FaceUp );
+            Assert.Equal( 2, game.Talon.Count );
+            Assert.False( game.Talon[0].FaceUp || game.Talon[1].FaceUp );
             game.Step();
             // The tricks start with the declarer to lead; the cards laid aside stay aside.
             Assert.Equal( 1, game.g );
-            Assert.Equal( 2, game.f.Count );
+            Assert.Equal( 2, game.Talon.Count );
             game.Step();
             Assert.Single( game.d );
         }
@@ -49,9 +49,9 @@ public class PlayTests
             Solitaire game = table.Game;
             table.PlayDeal();
             Assert.True( game.NewDeal() );
-            table.StepUntil( delegate { return game.m.Count == 0; } );
+            table.StepUntil( delegate { return game.Stock.Count == 0; } );
             table.Give( game.i[0], 14, 15, 16, 17, 18, 24, 25, 26, 27, 28 );
-            table.Give( game.f, 46, 47 );
+            table.Give( game.Talon, 46, 47 );
             table.Give( game.i[1], 11, 12, 13, 21, 22, 23, 31, 32, 33, 48 );
             game.Step();
             Assert.False( table.Board.IsSet( 1, 5 ) );
@@ -71,7 +71,7 @@ public class PlayTests
             Assert.Equal( 66, Solitaire.GameState.Options );
             Assert.Equal( "#3#22", Solitaire.GameState.StatusText );
             Assert.False( table.Board.IsSet( 0, 1 ) );
-            Assert.Equal( GameWindow.GamePhase.Playing, game.t );
+            Assert.Equal( GameWindow.GamePhase.Playing, game.Phase );
 
             table.PlayDeal();
             for ( int deal = 1; deal < 3; deal++ )
@@ -101,14 +101,14 @@ public class PlayTests
             table.Give( table.Game.i[0], 18, 17, 16, 15, 21, 22, 31, 32, 41, 42 );
             table.ChooseContract( "#4" );
             Assert.Equal( 1, Solitaire.GameState.Options );
-            Assert.Equal( GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started, table.Game.t );
+            Assert.Equal( GameWindow.GamePhase.Bidding | GameWindow.GamePhase.Started, table.Game.Phase );
             ( (Button) table.Banner.Controls[0] ).PerformClick();
             Assert.Null( table.Banner );
             // The longest suit, spades, holds the ace: it is named trump.
             Assert.Equal( 1, table.Game.v.A );
             Assert.False( table.State.CanFinish );
             Assert.NotNull( CardGameBase.a );
-            Assert.Equal( GameWindow.GamePhase.Playing, table.Game.t );
+            Assert.Equal( GameWindow.GamePhase.Playing, table.Game.Phase );
         }
         using ( Table table = new Table() )
         {
@@ -119,7 +119,7 @@ public class PlayTests
             Assert.True( table.State.CanFinish );
             Assert.Equal( "#12", Solitaire.GameState.StatusText );
             Assert.Null( CardGameBase.a );
-            Assert.Equal( GameWindow.GamePhase.Playing, table.Game.t );
+            Assert.Equal( GameWindow.GamePhase.Playing, table.Game.Phase );
         }
     }
 
@@ -135,15 +135,15 @@ public class PlayTests
             table.StepUntil( delegate { return game.i[0].Count == 12; } );
             game.Pick( game.i[0].X( 4, 1 ) );
             Assert.Equal( 12, game.i[0].Count );
-            Assert.Equal( "#14#22", game.w );
+            Assert.Equal( "#14#22", game.MessageText );
             game.Pick( game.i[0].X( 1, 1 ) );
             game.Pick( game.i[0].X( 1, 2 ) );
             Assert.Equal( 10, game.i[0].Count );
-            Assert.Equal( 2, game.f.Count );
-            Assert.Equal( "", game.w );
+            Assert.Equal( 2, game.Talon.Count );
+            Assert.Equal( "", game.MessageText );
             game.Step();
             Assert.Equal( 0, game.g );
-            Assert.Equal( 2, game.f.Count );
+            Assert.Equal( 2, game.Talon.Count );
         }
     }
 
@@ -155,22 +155,22 @@ public class PlayTests
             Solitaire game = table.Game;
             table.Deal();
             table.Give( game.i[0], 41, 42, 43, 44, 45, 46, 47, 48, 16, 26 );
-            table.Give( game.f, 36, 15 );
+            table.Give( game.Talon, 36, 15 );
             table.ChooseContract( "#7" );
             table.StepUntil( delegate { return game.i[0].Count == 12; } );
             // Every card scores, so any may go: the message says so.
             Assert.False( game.v.C );
-            Assert.Equal( "#11", game.w );
+            Assert.Equal( "#11", game.MessageText );
             game.Pick( game.i[0].X( 4, 1 ) );
             game.Pick( game.i[0].X( 4, 2 ) );
             game.Step();
-            Assert.True( game.f[0].FaceUp && game.f[1].FaceUp );
-            Assert.Equal( 10, game.p[2] );
+            Assert.True( game.Talon[0].FaceUp && game.Talon[1].FaceUp );
+            Assert.Equal( 10, game.Points[2] );
             Assert.Equal( 2, table.State.PairCounts[2] );
             Assert.Equal( 1, table.State.CardCounts[2] );
             game.Step();
-            Assert.Empty( game.f );
-            Assert.Equal( 2, game.e.Count );
+            Assert.Empty( game.Talon );
+            Assert.Equal( 2, game.Played.Count );
             Assert.Equal( 0, game.g );
         }
     }
@@ -187,29 +187,29 @@ public class PlayTests
             // No hearts lead under the hearts contract while other suits are held.
             Solitaire.GameState.Options = 66;
             game.Pick( game.i[0].X( 4, 1 ) );
-            Assert.Equal( "#13#22", game.w );
+            Assert.Equal( "#13#22", game.MessageText );
 
             // Follow suit.
             Solitaire.GameState.Options = 65;
             game.d.Add( new Card( 1, 8 ) );
             game.Pick( game.i[0].X( 3, 1 ) );
-            Assert.Equal( "#9#19", game.w );
+            Assert.Equal( "#9#19", game.MessageText );
 
             // Not following under the King of Hearts contract, the King must go.
             Solitaire.GameState.Options = 96;
             game.d[0] = new Card( 2, 8 );
             game.Pick( game.i[0].X( 3, 1 ) );
-            Assert.Equal( "#9#0", game.w );
+            Assert.Equal( "#9#0", game.MessageText );
 
             // Void in the led suit of a trump contract: trump.
             Solitaire.GameState.Options = 1;
             game.v.A = 3;
             game.Pick( game.i[0].X( 4, 1 ) );
-            Assert.Equal( "#9#21", game.w );
+            Assert.Equal( "#9#21", game.MessageText );
             Assert.Equal( 10, game.i[0].Count );
 
             game.Pick( game.i[0].X( 3, 1 ) );
-            Assert.Equal( "", game.w );
+            Assert.Equal( "", game.MessageText );
             Assert.Equal( 2, game.d.Count );
             Assert.Equal( 1, game.g );
             // The engine has learnt that the human holds no diamonds.
@@ -245,10 +245,10 @@ public class PlayTests
                 if ( game.d[index].P == led && game.d[index].O > game.d[winner].O ) winner = index;
             game.Step();
             Assert.Empty( game.d );
-            Assert.Equal( 3, game.e.Count );
+            Assert.Equal( 3, game.Played.Count );
             Assert.Equal( winner, game.g );
-            Assert.Equal( 4, game.p[winner] );
-            Assert.Equal( 4, game.p[0] + game.p[1] + game.p[2] );
+            Assert.Equal( 4, game.Points[winner] );
+            Assert.Equal( 4, game.Points[0] + game.Points[1] + game.Points[2] );
             if ( winner != 0 )
             {
                 game.Step();
@@ -278,12 +278,12 @@ public class PlayTests
                 game.g = (int) trick[2];
                 foreach ( int code in (int[]) trick[3] )
                     game.d.Add( new Card( code / 10, code % 10 ) );
-                int[] before = (int[]) game.p.Clone();
-                int played = game.e.Count;
+                int[] before = (int[]) game.Points.Clone();
+                int played = game.Played.Count;
                 game.Step();
                 Assert.Equal( (int) trick[4], game.g );
-                Assert.Equal( before[game.g] + (int) trick[5], game.p[game.g] );
-                Assert.Equal( played + 3, game.e.Count );
+                Assert.Equal( before[game.g] + (int) trick[5], game.Points[game.g] );
+                Assert.Equal( played + 3, game.Played.Count );
             }
         }
     }
@@ -318,12 +318,12 @@ public class PlayTests
             Solitaire game = table.Game;
             table.PlayDeal();
             Assert.Equal( 65, Solitaire.GameState.Options );
-            Assert.Equal( 40, game.p[0] + game.p[1] + game.p[2] );
+            Assert.Equal( 40, game.Points[0] + game.Points[1] + game.Points[2] );
             for ( int seat = 0; seat < 3; seat++ )
             {
-                Assert.Equal( -game.p[seat], (int) game.l[seat][0] );
+                Assert.Equal( -game.Points[seat], (int) game.ScoreRows[seat][0] );
                 for ( int row = 1; row < 11; row++ )
-                    Assert.Equal( 0, (int) game.l[seat][row] );
+                    Assert.Equal( 0, (int) game.ScoreRows[seat][row] );
             }
             Assert.Empty( game.i[0] );
             Assert.True( table.Board.IsIncomplete );

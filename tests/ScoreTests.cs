@@ -43,8 +43,8 @@ public class ScoreTests
             {
                 for ( int seat = 0; seat < 3; seat++ )
                 {
-                    int score = (int) game.l[seat][10];
-                    Assert.Equal( game.p[seat], score );
+                    int score = (int) game.ScoreRows[seat][10];
+                    Assert.Equal( game.Points[seat], score );
                     // Row 11 holds the score, row 1 is blank, and the first block's total is zero.
                     Assert.Equal( score != 0, Has( sheet, Cell( seat, 172 ), Light ) );
                     Assert.False( Has( sheet, Cell( seat, 26 ), Light ) );
@@ -66,13 +66,13 @@ public class ScoreTests
             table.StartTricks( "#3#8" );
             Solitaire.GameState.Options = 127;
             for ( int card = 0; card < 26; card++ )
-                game.e.Add( new Card( 1, 1 ) );
+                game.Played.Add( new Card( 1, 1 ) );
             game.g = 0;
             foreach ( int code in new int[] { 47, 46, 15 } )
                 game.d.Add( new Card( code / 10, code % 10 ) );
             game.Step();
             // A trick 4, a last trick 20, the King of Hearts 40, two hearts 10, a queen and a jack 20.
-            Assert.Equal( new int[] { 94, 0, 0 }, game.p );
+            Assert.Equal( new int[] { 94, 0, 0 }, game.Points );
             Solitaire.GameState state = table.State;
             Assert.Equal( new int[] { 1, 0, 0 }, state.CardCounts );
             Assert.Equal( new int[] { 2, 0, 0 }, state.PairCounts );

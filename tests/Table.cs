@@ -54,7 +54,7 @@ sealed class Table
     /// </summary>
     internal void Deal()
     {
-        StepUntil( delegate { return Game.m.Count == 0; } );
+        StepUntil( delegate { return Game.Stock.Count == 0; } );
         Game.Step();
     }
 
@@ -150,7 +150,7 @@ sealed class Table
         if ( Banner != null )
             ( (Button) Banner.Controls[1] ).PerformClick();
         StepUntil( delegate { return Game.i[0].Count == 12; } );
-        while ( Game.f.Count < 2 )
+        while ( Game.Talon.Count < 2 )
             Assert.True( HumanActs() );
         Game.Step();
         Assert.Equal( 0, Game.g );
@@ -167,7 +167,7 @@ sealed class Table
         {
             Card wanted = null;
             Pile holder = null;
-            foreach ( Pile pile in new Pile[] { Game.i[0], Game.i[1], Game.i[2], Game.f, Game.m } )
+            foreach ( Pile pile in new Pile[] { Game.i[0], Game.i[1], Game.i[2], Game.Talon, Game.Stock } )
             {
                 if ( pile.X( code / 10, code % 10 ) != null )
                 {
