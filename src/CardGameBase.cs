@@ -89,7 +89,7 @@ public abstract class CardGameBase
     {
         this.module = module;
         Seats = definitions;
-        o = new Deck( (int) ( (ArrayList) RankGroups[0] )[variant] );
+        o = new Deck( (int) ( (ArrayList) DeckSizes[0] )[variant] );
         i = new Pile[Seats.Length];
         Points = new int[Seats.Length];
         ScoreRows = new ArrayList[Seats.Length];
@@ -118,7 +118,7 @@ public abstract class CardGameBase
     /// <summary>
     /// spacing that spreads count cards over the table less margin on both sides
     /// </summary>
-    public static float A( int margin, int count )
+    public static float Spacing( int margin, int count )
     {
         return (float) ( 496 - 2 * margin - Dimensions.a ) / ( count - 1 );
     }
@@ -153,7 +153,7 @@ public abstract class CardGameBase
     /// </summary>
     public bool NewDeal()
     {
-        if ( !UsesCompactLayout )
+        if ( !MatchGoesOn )
             return false;
         Chooser = ( Chooser + 1 ) % Seats.Length;
         Stock.Clear();
@@ -706,8 +706,8 @@ public abstract class CardGameBase
     protected abstract void HandleActivation( object sender, EventArgs args );
     protected abstract bool IsPickUpAllowed( Card card );
     protected abstract object CombineBytes( object first, object second );
-    protected abstract bool UsesCompactLayout { get; }
-    protected abstract ArrayList RankGroups { get; }
+    protected abstract bool MatchGoesOn { get; }
+    protected abstract ArrayList DeckSizes { get; }
     protected abstract int TrickSize { get; }
     protected abstract int SeatCount { get; }
 

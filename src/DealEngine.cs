@@ -137,7 +137,7 @@ public class DealEngine
     /// </summary>
     public Hashtable A( int viewer, int seat )
     {
-        return A( Possible( viewer, seat ) );
+        return RanksOf( Possible( viewer, seat ) );
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public class DealEngine
     /// <summary>
     /// suit to the ascending ranks the pile holds
     /// </summary>
-    public static Hashtable A( Pile pile )
+    public static Hashtable RanksOf( Pile pile )
     {
         Hashtable ranks = Empty();
         foreach ( Card card in pile )
@@ -231,18 +231,18 @@ public class DealEngine
     /// <summary>
     /// strength of each suit
     /// </summary>
-    public static Hashtable C( Hashtable ranks, ArrayList suits )
+    public static Hashtable SuitStrengths( Hashtable ranks, ArrayList suits )
     {
         Hashtable scores = new Hashtable();
         foreach ( int suit in suits )
-            scores[suit] = E( ranks, suit );
+            scores[suit] = SuitStrength( ranks, suit );
         return scores;
     }
 
     /// <summary>
     /// number of cards in each suit
     /// </summary>
-    public static Hashtable H( Hashtable ranks, ArrayList suits )
+    public static Hashtable SuitCounts( Hashtable ranks, ArrayList suits )
     {
         Hashtable counts = new Hashtable();
         foreach ( int suit in suits )
@@ -253,7 +253,7 @@ public class DealEngine
     /// <summary>
     /// sorts ordered by score, best first (ties keep their order), and returns the best score
     /// </summary>
-    public static int B( Hashtable scores, ref ArrayList ordered )
+    public static int SortByScore( Hashtable scores, ref ArrayList ordered )
     {
         for ( int index = 1; index < ordered.Count; index++ )
         {
@@ -272,7 +272,7 @@ public class DealEngine
     /// <summary>
     /// number of suits, other than excluded, that hold rank
     /// </summary>
-    public static int D( Hashtable ranks, int excluded, int rank, ArrayList suits )
+    public static int CountSuitsWith( Hashtable ranks, int excluded, int rank, ArrayList suits )
     {
         int count = 0;
         foreach ( int suit in suits )
@@ -283,7 +283,7 @@ public class DealEngine
     /// <summary>
     /// number of suits, other than excluded, that hold both ranks
     /// </summary>
-    public static int E( Hashtable ranks, int excluded, int first, int second, ArrayList suits )
+    public static int CountSuitsWithBoth( Hashtable ranks, int excluded, int first, int second, ArrayList suits )
     {
         int count = 0;
         foreach ( int suit in suits )
@@ -297,7 +297,7 @@ public class DealEngine
     /// <summary>
     /// strength of one suit, the sum of its ranks
     /// </summary>
-    public static int E( Hashtable ranks, int suit )
+    public static int SuitStrength( Hashtable ranks, int suit )
     {
         int strength = 0;
         foreach ( int rank in (ArrayList) ranks[suit] )
@@ -308,7 +308,7 @@ public class DealEngine
     /// <summary>
     /// the suits up to count that have any rank left
     /// </summary>
-    public static ArrayList J( Hashtable ranks, int count )
+    public static ArrayList SuitsLeft( Hashtable ranks, int count )
     {
         ArrayList suits = new ArrayList();
         for ( int suit = 1; suit <= count; suit++ )

@@ -33,7 +33,7 @@ public class Solitaire
 
     protected override void AutoMoveStep()
     {
-        if ( State.IsDebugMode && !State.HasSelection )
+        if ( State.IsTrumpContract && !State.HasSelection )
         {
             int winner = 0;
             for ( int index = 1; index < Seats.Length; index++ )
@@ -99,7 +99,7 @@ public class Solitaire
         }
         // True only on the call that draws the last block (last equals Capacity), and only outside
         // the compact layout.
-        State.IsAnimating = last == State.BoardController.Capacity && !UsesCompactLayout;
+        State.IsAnimating = last == State.BoardController.Capacity && !MatchGoesOn;
         DrawTotals( columnWidth, out total, cell, top, painter, last );
         if ( State.IsAnimating )
         {
@@ -123,7 +123,7 @@ public class Solitaire
         v.A = 0;
         v.X = Point.Empty;
         State.IsHidden = false;
-        int offset = (int) CardGameBase.A( 2, 5 );
+        int offset = (int) CardGameBase.Spacing( 2, 5 );
         // Subtraction binds tighter than >>, so this is (Height - MessageLabel.Height) / 2 minus
         // Dimensions.b.
         int sideTop = ( this.Height - this.MessageLabel.Height >> 1 ) - Dimensions.b;
@@ -139,7 +139,7 @@ public class Solitaire
         );
         i[0].E(
             new Point( 2, this.Height - Dimensions.b - 2 ),
-            1, (int) CardGameBase.A( 2, o.a / Seats.Length ), 0f
+            1, (int) CardGameBase.Spacing( 2, o.a / Seats.Length ), 0f
         );
         base.LayoutControls();
         // Halfway between sideTop and the top of the bottom row (Height - Dimensions.b - 2), where
@@ -244,7 +244,7 @@ public class Solitaire
         int step = ( this.Height - Dimensions.ScoreSheet.Bottom - 20 - 10 * Dimensions.b - ResourceCache.NameFont.Height ) / 9
                    + Dimensions.b;
         int left = 40;
-        int spacing = (int) CardGameBase.A( left, this.Seats.Length );
+        int spacing = (int) CardGameBase.Spacing( left, this.Seats.Length );
         try
         {
             Rectangle nameBox = new Rectangle( 0, 0, Dimensions.a, ResourceCache.NameFont.Height );
@@ -486,7 +486,7 @@ public class Solitaire
     /// </summary>
     private void PlaceStatusBox()
     {
-        CardGameBase.a = State.IsDebugMode ? v.B : null;
+        CardGameBase.a = State.IsTrumpContract ? v.B : null;
         Point anchor;
         int x;
         switch ( g )
@@ -717,9 +717,9 @@ public class Solitaire
     private void ScoreTrick( ref Pile pile, int player )
     {
         // Every scored pile is counted, including the one from RecycleWaste, and the count comes
-        // before the debug early return.
+        // before the trump contract's early return.
         State.CardCounts[player]++;
-        if ( State.IsDebugMode )
+        if ( State.IsTrumpContract )
         {
             Points[player] += State.BoardController.ColumnCount;
             return;
@@ -898,8 +898,8 @@ public class Solitaire
         ArrayList ordered = (ArrayList)
             suits.Clone();
 
-        DealEngine.B(
-            DealEngine.C( ranks, suits ),
+        DealEngine.SortByScore(
+            DealEngine.SuitStrengths( ranks, suits ),
             ref ordered
         );
         Hashtable first = State.Engine.A( Declarer, 0 );
@@ -1125,7 +1125,7 @@ public class Solitaire
           )
         );
 
-        Hashtable ranks = DealEngine.A( i[Declarer] );
+        Hashtable ranks = DealEngine.RanksOf( i[Declarer] );
 
         // Cards the options score are taken out of the list so DiscardOne never lays them aside:
         // o.c of suit 4 under Sound, all of suit 4 under Shuffle, every v.A card once a selection
@@ -1164,7 +1164,7 @@ public class Solitaire
             if ( !HumanDeclares )
             {
                 MessageText = Seats[Declarer].ShortName + W( 10 );
-                ranks = DealEngine.A( i[Declarer] );
+                ranks = DealEngine.RanksOf( i[Declarer] );
                 DiscardOne( ref ranks );
                 DiscardOne( ref ranks );
                 return;
@@ -1182,7 +1182,7 @@ public class Solitaire
                 try
                 {
                     if (
-                        State.IsDebugMode &&
+                        State.IsTrumpContract &&
                       !State.CanFinish
                     )
                         base.KeepAces( ref ranks );
@@ -1314,7 +1314,7 @@ public class Solitaire
             base.OnPaint( args );
             PaintTable( args );
 
-            // Draws only while CardGameBase.a is null (PlaceStatusBox sets it in debug mode) and
+            // Draws only while CardGameBase.a is null (PlaceStatusBox sets it in a trump contract) and
             // the phase is past Ready. Any painting exception is dropped.
             if ( CardGameBase.a == null && Phase > GameWindow.GamePhase.Ready )
             {
@@ -1403,7 +1403,7 @@ public class Solitaire
         }
     }
 
-    protected override bool UsesCompactLayout { get { return State.BoardController.IsIncomplete; } }
+    protected override bool MatchGoesOn { get { return State.BoardController.IsIncomplete; } }
 
     /// <summary>
     /// initialized game elements
@@ -2215,7 +2215,7 @@ public class Solitaire
         foreach ( int suit in suits )
         {
             suitRanks = (ArrayList) ranks[suit];
-            int strength = DealEngine.E( ranks, suit );
+            int strength = DealEngine.SuitStrength( ranks, suit );
             int count = suitRanks.Count;
             if ( strength >= 5 )
             {
@@ -2244,10 +2244,10 @@ public class Solitaire
         }
 
         ArrayList ordered = (ArrayList) suits.Clone();
-        int total = DealEngine.B( DealEngine.H( ranks, suits ), ref ordered );
+        int total = DealEngine.SortByScore( DealEngine.SuitCounts( ranks, suits ), ref ordered );
         bool strong =
-            DealEngine.D( ranks, 0, o.b, suits ) +
-            DealEngine.E( ranks, 0, o.d, o.c, suits ) > SeatCount;
+            DealEngine.CountSuitsWith( ranks, 0, o.b, suits ) +
+            DealEngine.CountSuitsWithBoth( ranks, 0, o.d, o.c, suits ) > SeatCount;
 
         // SeatCount (3) is the threshold for both sums.
         if ( total > SeatCount )
@@ -2255,7 +2255,7 @@ public class Solitaire
             if ( strong )
             {
                 bid = 10;
-                if ( board.IsSet( Declarer, bid ) && ordered.Contains( 4 ) && DealEngine.E( ranks, 4 ) > 21 )
+                if ( board.IsSet( Declarer, bid ) && ordered.Contains( 4 ) && DealEngine.SuitStrength( ranks, 4 ) > 21 )
                     return bid;
 
                 bid = 6;
@@ -2271,7 +2271,7 @@ public class Solitaire
         // Only bids 7 to 9 choose between v.A = 0 and ChooseTrump.
         if ( bid > 6 && bid < 10 )
         {
-            if ( DealEngine.D( ranks, 0, 1, suits ) + DealEngine.E( ranks, 0, 1, 2, suits ) > 4 )
+            if ( DealEngine.CountSuitsWith( ranks, 0, 1, suits ) + DealEngine.CountSuitsWithBoth( ranks, 0, 1, 2, suits ) > 4 )
                 v.A = 0;
             else
                 ChooseTrump( ranks, ordered, total );
@@ -2290,7 +2290,7 @@ public class Solitaire
     private void DiscardOne( ref Hashtable ranks )
     {
         bool keepHigh = HasOption( GameOption.AutoFinish ) || State.CanFinish;
-        ArrayList suits = DealEngine.J( ranks, 4 );
+        ArrayList suits = DealEngine.SuitsLeft( ranks, 4 );
         Pile hand = i[Declarer];
         int chosen = (int) suits[0];
         int chosenWeight = 0;
@@ -2552,7 +2552,7 @@ public class Solitaire
         return choice;
     }
 
-    protected override ArrayList RankGroups
+    protected override ArrayList DeckSizes
     {
         get
         {
@@ -2616,7 +2616,7 @@ public class Solitaire
 
     internal void BeginPlay()
     {
-        if ( State.IsDebugMode )
+        if ( State.IsTrumpContract )
         {
             if ( HumanDeclares )
             {
@@ -2722,7 +2722,7 @@ public class Solitaire
             get { return Options == 63; }
         }
 
-        internal bool IsDebugMode
+        internal bool IsTrumpContract
         {
             // 1 is the Hint bit alone.
             get { return Options == 1; }

@@ -79,8 +79,8 @@ public class DealTests
     [Fact]
     public void SpacingCentresTheTrickAndNumberListsRunFromOne()
     {
-        Assert.Equal( 105.25f, CardGameBase.A( 2, 5 ) );
-        Assert.Equal( 421f / 9, CardGameBase.A( 2, 10 ) );
+        Assert.Equal( 105.25f, CardGameBase.Spacing( 2, 5 ) );
+        Assert.Equal( 421f / 9, CardGameBase.Spacing( 2, 10 ) );
         Assert.Equal( new object[] { 1, 2, 3 }, CardGameBase.K( 3 ).ToArray() );
         Assert.Empty( CardGameBase.K( 0 ) );
     }
@@ -91,32 +91,32 @@ public class DealTests
         Pile hand = new Pile();
         foreach ( int code in new int[] { 18, 13, 11, 26, 25, 38, 37, 36, 35 } )
             hand.Add( new Card( code / 10, code % 10 ) );
-        Hashtable ranks = DealEngine.A( hand );
+        Hashtable ranks = DealEngine.RanksOf( hand );
         Assert.Equal( new object[] { 1, 3, 8 }, ( (ArrayList) ranks[1] ).ToArray() );
         Assert.Empty( (ArrayList) ranks[4] );
 
         ArrayList suits = CardGameBase.K( 4 );
         ArrayList ordered = (ArrayList) suits.Clone();
-        Assert.Equal( 26, DealEngine.B( DealEngine.C( ranks, suits ), ref ordered ) );
+        Assert.Equal( 26, DealEngine.SortByScore( DealEngine.SuitStrengths( ranks, suits ), ref ordered ) );
         Assert.Equal( new object[] { 3, 1, 2, 4 }, ordered.ToArray() );
         ordered = (ArrayList) suits.Clone();
         // By count: 3, 2, 4 and 0 cards.
-        Assert.Equal( 4, DealEngine.B( DealEngine.H( ranks, suits ), ref ordered ) );
+        Assert.Equal( 4, DealEngine.SortByScore( DealEngine.SuitCounts( ranks, suits ), ref ordered ) );
         Assert.Equal( new object[] { 3, 1, 2, 4 }, ordered.ToArray() );
         Hashtable ties = new Hashtable();
         ties[1] = 2; ties[2] = 5; ties[3] = 2; ties[4] = 5;
         ordered = (ArrayList) suits.Clone();
-        DealEngine.B( ties, ref ordered );
+        DealEngine.SortByScore( ties, ref ordered );
         Assert.Equal( new object[] { 2, 4, 1, 3 }, ordered.ToArray() );
 
-        Assert.Equal( 2, DealEngine.D( ranks, 0, 8, suits ) );
-        Assert.Equal( 1, DealEngine.D( ranks, 3, 8, suits ) );
-        Assert.Equal( 2, DealEngine.E( ranks, 0, 6, 5, suits ) );
-        Assert.Equal( 1, DealEngine.E( ranks, 2, 6, 5, suits ) );
-        Assert.Equal( 26, DealEngine.E( ranks, 3 ) );
-        Assert.Equal( 0, DealEngine.E( ranks, 4 ) );
-        Assert.Equal( new object[] { 1, 2, 3 }, DealEngine.J( ranks, 4 ).ToArray() );
-        Assert.Equal( new object[] { 1, 2 }, DealEngine.J( ranks, 2 ).ToArray() );
+        Assert.Equal( 2, DealEngine.CountSuitsWith( ranks, 0, 8, suits ) );
+        Assert.Equal( 1, DealEngine.CountSuitsWith( ranks, 3, 8, suits ) );
+        Assert.Equal( 2, DealEngine.CountSuitsWithBoth( ranks, 0, 6, 5, suits ) );
+        Assert.Equal( 1, DealEngine.CountSuitsWithBoth( ranks, 2, 6, 5, suits ) );
+        Assert.Equal( 26, DealEngine.SuitStrength( ranks, 3 ) );
+        Assert.Equal( 0, DealEngine.SuitStrength( ranks, 4 ) );
+        Assert.Equal( new object[] { 1, 2, 3 }, DealEngine.SuitsLeft( ranks, 4 ).ToArray() );
+        Assert.Equal( new object[] { 1, 2 }, DealEngine.SuitsLeft( ranks, 2 ).ToArray() );
     }
 }
 
