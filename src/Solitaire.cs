@@ -782,7 +782,7 @@ public class Solitaire
     /// <param name="graphics">buffered graphics</param>
     public override void PaintBackground( Graphics graphics )
     {
-        base.PaintBackground( (Graphics) null );
+        base.PaintBackground( null );
 
         using ( SolidBrush table = new SolidBrush( Card.ColorOf( Card.Part.Table ) ) )
             graphics.FillRectangle(
@@ -1534,7 +1534,7 @@ public class Solitaire
             );
             // Works on copies, so neither i[Chooser] nor Talon is changed by the evaluation.
             foreach ( Card held in i[Chooser] )
-                ((ArrayList) combined).Add(
+                combined.Add(
                     new Card( held.P, held.O )
                 );
 
@@ -1552,8 +1552,8 @@ public class Solitaire
                         found = true;
                         if ( held.P > talonCard.P || held.O < talonCard.O )
                         {
-                            ((ArrayList) combined).Insert(
-                                ((ArrayList) combined).IndexOf( held ),
+                            combined.Insert(
+                                combined.IndexOf( held ),
                                 copy
                             );
                             // Leaving the loop right after Insert keeps the foreach from going on
@@ -1565,7 +1565,7 @@ public class Solitaire
                 // The copy is appended only if the insertion above did not place it, for example
                 // when every card in combined belongs to a lower suit.
                 if ( !combined.O( talonCard.P, talonCard.O ) )
-                    ( (ArrayList) combined ).Add( copy );
+                    combined.Add( copy );
             }
             int[] own = CountSuits( combined ), first = CountSuits( this.i[0] );
 
@@ -1616,7 +1616,7 @@ public class Solitaire
                         if ( first[column] != 4
                           && second[column] != 4
                         ) {
-                            int start = ( (ArrayList) combined ).
+                            int start = combined.
                                         IndexOf( combined.X( column - 3 ) );
                             int strength = own[column];
 
