@@ -63,7 +63,7 @@ sealed class Table
     /// </summary>
     internal void ChooseContract( string text )
     {
-        foreach ( Control panel in new Control[] { Board.TopPanel, Board.BottomPanel } )
+        foreach ( Control panel in Panels )
             foreach ( Control button in panel.Controls )
                 if ( button.Text == text && button.Enabled )
                 {
